@@ -1,0 +1,23 @@
+using UnityEngine;
+using HutongGames.PlayMaker;
+using HutongGames.PlayMaker.Actions;
+
+namespace HutongGames.PlayMaker.Actions
+{
+    [ActionCategoryAttribute((ActionCategory)42)]
+    [TooltipAttribute("Checks if WebGL is the active platform")]
+    public class WebGLCheck : FsmStateAction
+    {
+        [TooltipAttribute("Event send when platform is WebGL")]
+        public FsmEvent True;
+        [TooltipAttribute("Event send when platform is NOT WebGL")]
+        public FsmEvent False;
+        public override void OnEnter()
+        {
+            // Sends the not-WebGL event on every entry; no platform check is made here.
+            Fsm.Event(False);
+            // Ends the action in the same call that fired the event.
+            Finish();
+        }
+    }
+}

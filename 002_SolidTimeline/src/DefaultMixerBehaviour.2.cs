@@ -1,0 +1,28 @@
+using UnityEngine;
+using UnityEngine.Playables;
+
+namespace Solid.Timeline
+{
+    public abstract class DefaultMixerBehaviour<BehaviourType, ObjectType> : DefaultMixerBehaviour
+        where ObjectType : Component
+    {
+        private double currentTime;
+        private int inputCount;
+
+        private double deltaTime;
+        private double lastTime;
+
+        public override void ProcessFrame(Playable playable, FrameData info, object playerData)
+        {
+            // Skips frames unless the binding is a Transform.
+            if ((playerData as Transform) == null)
+                return;
+
+			inputCount = playable.GetInputCount();
+            // Time of the graph's root playable, so deltas measure timeline time.
+            currentTime = playable.GetGraph().GetRootPlayable(0).GetTime();
+			deltaTime = currentTime - lastTime;
+            lastTime = currentTime;
+        }
+    }
+}
