@@ -14,8 +14,8 @@ namespace HutongGames.PlayMaker.Actions
         public FsmEvent False;
         public override void OnEnter()
         {
-            // Sends the not-WebGL event on every entry; no platform check is made here.
-            Fsm.Event(False);
+            // Sends the WebGL event when the active platform is WebGL, else the not-WebGL event.
+            Fsm.Event(Application.platform == RuntimePlatform.WebGLPlayer ? True : False);
             // Ends the action in the same call that fired the event.
             Finish();
         }
