@@ -3,13 +3,45 @@ using System;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using Slate.ActionClips.Playmaker;
+using Solid.Timeline;
 using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
 
 public static class Program
 {
     public static void Main()
     {
         SlateClips();
+        TransformTimeline();
+    }
+
+    private static void TransformTimeline()
+    {
+        Console.WriteLine("== 002_SolidTimeline: a TimelinePlayer moves a cube ==");
+        var cube = new GameObject("Cube");
+        var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+        var track = timeline.CreateTrack<TransformTrack>();
+        var clip = track.CreateClip<TransformAsset>();
+        clip.start = 0;
+        clip.duration = 2;
+        var info = ((TransformAsset)clip.asset).Info;
+        info.PositionMode = SetMode.Absolute;
+        info.TargetPosition = new Vector3(4, 0, 0);
+
+        var host = new GameObject("Director");
+        var director = host.AddComponent<PlayableDirector>();
+        director.playableAsset = timeline;
+        director.SetGenericBinding(track, cube.transform);
+        var player = host.AddComponent<TimelinePlayer>();
+        SceneLoader.Set(player, "playableDirector", director);
+        player.Loop = false;
+
+        var loop = new FrameLoop(cube, host);
+        loop.Begin();
+        player.Play();
+        loop.Run(3f, 0.25f, () => Console.WriteLine($"t={director.time:F2} position={cube.transform.position} {director.state}"));
+        loop.End();
     }
 
     private static void SlateClips()

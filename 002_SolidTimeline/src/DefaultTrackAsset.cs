@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using System.Linq;
-using System.ComponentModel;
 
 namespace Solid.Timeline
 {

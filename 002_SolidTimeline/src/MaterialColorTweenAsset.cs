@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityEngine.Rendering;
 using System.Collections.Generic;
 using UnityEngine.Timeline;
 

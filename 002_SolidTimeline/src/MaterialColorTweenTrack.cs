@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Playables;
-using UnityEngine.Rendering;
 using UnityEngine.Timeline;
 using TrackColorAttribute = UnityEngine.Timeline.TrackColorAttribute;
 

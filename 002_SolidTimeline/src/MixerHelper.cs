@@ -91,7 +91,7 @@ namespace Solid.Timeline
             Vector3 s = start;
             Vector3 e = end;
             Vector3 delta = Vector3.zero;
-            if (rotationDirection == RotationDirection.Increment)
+            if (rotationDirection == RotationDirection.Clockwise)
             {
                 if (s.x > e.x)
                 {
@@ -168,7 +168,7 @@ namespace Solid.Timeline
             float s = start;
             float e = end;
             float delta = 0;
-            if (rotationDirection == RotationDirection.Increment)
+            if (rotationDirection == RotationDirection.Clockwise)
             {
                 if (s > e)
                 {
@@ -211,7 +211,7 @@ namespace Solid.Timeline
             }
             float stepsize = 1;
             float p = 1;
-            if (iterationType == IterationType.Iterations)
+            if (iterationType == IterationType.ByNumber)
             {
                 stepsize = 1 / iterationValue;
             }

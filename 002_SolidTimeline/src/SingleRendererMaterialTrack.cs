@@ -197,7 +197,7 @@ namespace Solid.Timeline
             return curve.Evaluate(delta);
         }
 
-        public override void ProcessFrame(Playable playable, FrameData info, object playerData)
+        public override void ProcessFrame(Playable playable, FrameData frameData, object playerData)
         {
             Renderer renderer = playerData as Renderer;
 

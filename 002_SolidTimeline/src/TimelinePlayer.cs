@@ -1,7 +1,5 @@
 using Sirenix.OdinInspector;
-using Solid.AddonSystem;
 using Solid.Timeline;
-using SolidSerializer;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.Animations;
 using UnityEngine.Playables;
-using UnityEngine.Serialization;
 using UnityEngine.Timeline;
 
 namespace Solid.Timeline

@@ -761,7 +761,7 @@ namespace Solid.Timeline
                                 break;
 
                             case ChapterInfo.WrapModes.LoopChapter:
-                                if (CurrentChapter.Value.ChapterInfo.LoopType == ChapterInfo.LoopTypes.Forever)
+                                if (CurrentChapter.Value.ChapterInfo.LoopType == ChapterInfo.LoopTypes.Infinite)
                                 {
                                     tempTime = CurrentChapter.Value.GetStartTime();
                                 }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Sirenix.Serialization;
 using Sirenix.OdinInspector;
 
 namespace Solid.Timeline

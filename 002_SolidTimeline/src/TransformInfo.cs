@@ -53,7 +53,7 @@ namespace Solid.Timeline
         /// <summary>
         /// In Initial mode no position values are shown.
         /// </summary>
-        public bool ShowPositionValue => PositionMode != SetMode.Initial;
+        public bool ShowPositionValue => PositionMode != SetMode.None;
         public bool ShowPositionTransformValue => PositionMode == SetMode.Absolute;
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace Solid.Timeline
         /// IterationType decides how PositionCurveIterationsValue is read: as a duration per
         /// iteration or as a count of iterations.
         /// </summary>
-        public string PositionIterationsLabelText => PositionCurveIterationType == IterationType.Duration ? "IterationDuration" : "NumberOfIterations";
+        public string PositionIterationsLabelText => PositionCurveIterationType == IterationType.ByTime ? "IterationDuration" : "NumberOfIterations";
 
         /// <summary>
         /// The result is in the parent's space, comparable to localPosition. When a start transform
@@ -169,7 +169,7 @@ namespace Solid.Timeline
 
         public float RotationCurveIterationsValue = 1f;
 
-        public bool ShowRotationValue => RotationMode != SetMode.Initial;
+        public bool ShowRotationValue => RotationMode != SetMode.None;
         public bool ShowRotationTransformValue => RotationMode == SetMode.Absolute;
 
         /// <summary>
@@ -179,7 +179,7 @@ namespace Solid.Timeline
         public string TargetRotationLabel => RotationMode == SetMode.Absolute && TargetRotationTransform == null ? "TargetRotation" : "Offset";
         public string StartRotationLabel => StartRotationTransform != null ? "Offset" : "StartRotation";
 
-        public string RotationIterationsLabelText => RotationCurveIterationType == IterationType.Duration ? "IterationDuration" : "NumberOfIterations";
+        public string RotationIterationsLabelText => RotationCurveIterationType == IterationType.ByTime ? "IterationDuration" : "NumberOfIterations";
 
         public Quaternion GetStartRotation(Transform transform)
         {
@@ -245,7 +245,7 @@ namespace Solid.Timeline
         public int NumberOfRotateArounds;
         public RotationDirection RotateAroundDirection;
 
-        public bool ShowRotateAroundValue => RotateAroundMode != SetUniverseMode.Initial;
+        public bool ShowRotateAroundValue => RotateAroundMode != SetUniverseMode.None;
 
         /// <summary>
         /// <para>Point the transform will rotate around.</para>
@@ -305,7 +305,7 @@ namespace Solid.Timeline
         public AnimationCurve ScaleCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
         public float ScaleCurveIterationsValue = 1f;
 
-        public bool ShowScaleValue => ScaleMode != SetMode.Initial;
+        public bool ShowScaleValue => ScaleMode != SetMode.None;
         public bool ShowScaleTransformValue => ScaleMode == SetMode.Absolute;
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace Solid.Timeline
         public string TargetScaleLabel => ScaleMode == SetMode.Absolute && TargetScaleTransform == null ? "TargetScale" : "Offset";
         public string StartScaleLabel => StartScaleTransform != null ? "Offset" : "StartScale";
 
-        public string ScaleIterationsLabelText => ScaleCurveIterationType == IterationType.Duration ? "IterationDuration" : "NumberOfIterations";
+        public string ScaleIterationsLabelText => ScaleCurveIterationType == IterationType.ByTime ? "IterationDuration" : "NumberOfIterations";
 
         public Vector3 GetStartScale(Transform transform)
         {

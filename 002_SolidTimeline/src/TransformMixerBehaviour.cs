@@ -496,7 +496,7 @@ namespace Solid.Timeline
                     if (inputBehaviour.Info.OverrideStartPosition && vanillaEasePercentage <= 1)
                     {
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
-                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             var clipStart = inputBehaviour.Info.GetStartPosition(track);
                             clipStart = Vector3.Lerp(startPosition, clipStart, easeOutFactor);
@@ -615,7 +615,7 @@ namespace Solid.Timeline
                             blendingPos = false;
                             continue;
                         }
-                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             // During the ease-out tail the weight comes from the ease-out progress
                             // instead of the curve, unless OverrideEnd holds the target.
@@ -654,7 +654,7 @@ namespace Solid.Timeline
                     if (inputBehaviour.Info.OverrideStartRotation)
                     {
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
-                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             var clipStart = inputBehaviour.Info.GetStartRotation(track);
                             startRotation = Quaternion.Slerp(startRotation, clipStart, easeOutFactor);
@@ -755,7 +755,7 @@ namespace Solid.Timeline
                                 blendingRot = false;
                                 continue;
                             }
-                            else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                            else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                             {
                                 if (vanillaEasePercentage > 1)
                                 {
@@ -847,7 +847,7 @@ namespace Solid.Timeline
                                 blendingRot = false;
                                 continue;
                             }
-                            else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                            else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                             {
                                 if (vanillaEasePercentage > 1)
                                 {
@@ -883,7 +883,7 @@ namespace Solid.Timeline
                         Debug.Log("final " + endRotation.eulerAngles);
                 }
 
-                if (inputBehaviour.Info.RotateAroundMode != RotateAroundMode.None)
+                if (inputBehaviour.Info.RotateAroundMode != SetUniverseMode.None)
                 {
                     blendingRotAnchor = true;
                     // This value is overwritten on the next line, so NumberOfRotateArounds is
@@ -919,7 +919,7 @@ namespace Solid.Timeline
                         {
                             startRotateAroundAngle = 0;
                         }
-                        else if(timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                        else if(timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             if (previousInput.Info.OverrideEnd)
                             {
@@ -990,7 +990,7 @@ namespace Solid.Timeline
                         {
                             startRotateAroundAngle = 0;
                         }
-                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             startRotateAroundAngle = Mathf.Lerp(0,
                                 inputBehaviour.Info.StartRotateAroundAngle, easeOutFactor);
@@ -1068,7 +1068,7 @@ namespace Solid.Timeline
                             blendingRotAnchor = false;
                             continue;
                         }
-                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             if (vanillaEasePercentage > 1)
                             {
@@ -1109,7 +1109,7 @@ namespace Solid.Timeline
                     if (inputBehaviour.Info.OverrideStartScale)
                     {
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
-                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                            timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             var clipStart = inputBehaviour.Info.GetStartScale(track);
                             clipStart = Vector3.Lerp(startScale, clipStart, easeOutFactor);
@@ -1204,7 +1204,7 @@ namespace Solid.Timeline
                             blendingScale = false;
                             continue;
                         }
-                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.OnClip)
+                        else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
                             if (vanillaEasePercentage > 1)
                             {

@@ -4,7 +4,6 @@ using UnityEngine.Timeline;
 
 using UnityEngine.Playables;
 
-using UnityEngine.Rendering;
 
 using UnityEngine.VFX;
 

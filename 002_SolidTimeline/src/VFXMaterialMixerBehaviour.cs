@@ -93,7 +93,7 @@ namespace Solid.Timeline {
       return curve.Evaluate(weight);
     }
 
-    public override void ProcessFrame(Playable playable, FrameData info, object playerData) {
+    public override void ProcessFrame(Playable playable, FrameData frameData, object playerData) {
       // The binding is stored in a field so that ResetValues can restore the same VisualEffect
       // later. Without a binding, nothing is written this frame.
       visualEffect = playerData as VisualEffect;

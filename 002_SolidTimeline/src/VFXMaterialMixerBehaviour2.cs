@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
-using UnityEngine.Rendering;
 using UnityEngine.VFX;
 
 namespace Solid.Timeline

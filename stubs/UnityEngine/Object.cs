@@ -31,6 +31,8 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
 
+        public Transform transform => gameObject.transform;
+
         public T GetComponent<T>() => gameObject.GetComponent<T>();
     }
 
@@ -41,11 +43,52 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+        internal bool awoken, started;
+
+        /// <summary>Runs the routine up to its first yield now, the rest on the frame loop.</summary>
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            var coroutine = new Coroutine(routine);
+            coroutines.Add(coroutine);
+            coroutine.Step();
+            return coroutine;
+        }
+    }
+
+    public sealed class Coroutine
+    {
+        private readonly IEnumerator routine;
+        private float resumeAt, lastStep = -1f;
+
+        internal Coroutine(IEnumerator routine) { this.routine = routine; }
+
+        internal bool Done { get; private set; }
+
+        /// <summary>Resumes the routine when its wait is over.</summary>
+        internal void Step()
+        {
+            if (Done || Time.time < resumeAt || Time.time == lastStep)
+                return;
+            lastStep = Time.time;
+            if (!routine.MoveNext())
+            {
+                Done = true;
+                return;
+            }
+            resumeAt = routine.Current is WaitForSeconds wait ? Time.time + wait.seconds : 0f;
+        }
+    }
+
+    public class WaitForSeconds
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
+        public static T CreateInstance<T>() where T : ScriptableObject, new() => SceneLoader.Fill(new T());
     }
 
     public class GameObject : Object
@@ -55,7 +98,12 @@ namespace UnityEngine
         public GameObject(string name = "GameObject")
         {
             this.name = name;
+            transform = AddComponent<Transform>();
         }
+
+        public Transform transform { get; }
+
+        public string tag { get; set; } = "Untagged";
 
         public IReadOnlyList<Component> Components => components;
 
@@ -65,7 +113,7 @@ namespace UnityEngine
             component.gameObject = this;
             component.name = name;
             components.Add(component);
-            return component;
+            return SceneLoader.Fill(component);
         }
 
         public T GetComponent<T>()

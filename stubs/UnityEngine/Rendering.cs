@@ -1,0 +1,147 @@
+// Stand-in for the engine (UnityEngine): materials, property blocks, renderers and the scene's render settings, holding what the host or the project writes.
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public enum MaterialPropertyType
+    {
+        Float,
+        Int,
+        Vector,
+        Matrix,
+        Texture,
+    }
+
+    public class Texture : Object { }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public int width { get; }
+        public int height { get; }
+    }
+
+    public class Sprite : Object { }
+
+    /// <summary>Named shader properties by kind; a colour is stored as a vector.</summary>
+    public class MaterialPropertyBlock
+    {
+        internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        internal readonly Dictionary<string, Vector4> vectors = new Dictionary<string, Vector4>();
+        internal readonly Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+
+        public bool isEmpty => floats.Count + vectors.Count + textures.Count == 0;
+
+        public void Clear()
+        {
+            floats.Clear();
+            vectors.Clear();
+            textures.Clear();
+        }
+
+        internal void CopyFrom(MaterialPropertyBlock other)
+        {
+            Clear();
+            foreach (var pair in other.floats) floats[pair.Key] = pair.Value;
+            foreach (var pair in other.vectors) vectors[pair.Key] = pair.Value;
+            foreach (var pair in other.textures) textures[pair.Key] = pair.Value;
+        }
+
+        public void SetFloat(string name, float value) => floats[name] = value;
+        public void SetColor(string name, Color value) => vectors[name] = value;
+        public void SetVector(string name, Vector4 value) => vectors[name] = value;
+        public void SetTexture(string name, Texture value) => textures[name] = value;
+        public float GetFloat(string name) => floats.TryGetValue(name, out var value) ? value : 0f;
+        public Color GetColor(string name) => vectors.TryGetValue(name, out var value) ? value : Vector4.zero;
+        public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var value) ? value : Vector4.zero;
+        public Texture GetTexture(string name) => textures.TryGetValue(name, out var value) ? value : null;
+        public bool HasFloat(string name) => floats.ContainsKey(name);
+        public bool HasColor(string name) => vectors.ContainsKey(name);
+        public bool HasVector(string name) => vectors.ContainsKey(name);
+        public bool HasTexture(string name) => textures.ContainsKey(name);
+    }
+
+    public class Material : Object
+    {
+        private readonly MaterialPropertyBlock properties = new MaterialPropertyBlock();
+        private readonly HashSet<string> colorNames = new HashSet<string>();
+
+        public Material() { }
+
+        /// <summary>A copy of the source material's properties.</summary>
+        public Material(Material source)
+        {
+            name = source.name;
+            properties.CopyFrom(source.properties);
+            colorNames.UnionWith(source.colorNames);
+        }
+
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+
+        public bool HasProperty(string name) => !string.IsNullOrEmpty(name) && (properties.HasFloat(name) || properties.HasVector(name) || properties.HasTexture(name));
+        public bool HasFloat(string name) => !string.IsNullOrEmpty(name) && properties.HasFloat(name);
+        public bool HasColor(string name) => !string.IsNullOrEmpty(name) && colorNames.Contains(name);
+        public bool HasVector(string name) => !string.IsNullOrEmpty(name) && properties.HasVector(name);
+        public bool HasTexture(string name) => !string.IsNullOrEmpty(name) && properties.HasTexture(name);
+
+        public void SetFloat(string name, float value) => properties.SetFloat(name, value);
+        public void SetColor(string name, Color value) { properties.SetColor(name, value); colorNames.Add(name); }
+        public void SetVector(string name, Vector4 value) => properties.SetVector(name, value);
+        public void SetTexture(string name, Texture value) => properties.SetTexture(name, value);
+        public float GetFloat(string name) => properties.GetFloat(name);
+        public Color GetColor(string name) => properties.GetColor(name);
+        public Vector4 GetVector(string name) => properties.GetVector(name);
+        public Texture GetTexture(string name) => properties.GetTexture(name);
+
+        /// <summary>The names of the material's properties of one kind; colours are vectors.</summary>
+        public string[] GetPropertyNames(MaterialPropertyType type) =>
+            (type == MaterialPropertyType.Float ? properties.floats.Keys
+            : type == MaterialPropertyType.Vector ? properties.vectors.Keys
+            : type == MaterialPropertyType.Texture ? properties.textures.Keys
+            : Enumerable.Empty<string>()).ToArray();
+    }
+
+    public class Renderer : Component
+    {
+        private readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
+
+        public Material[] sharedMaterials { get; set; } = new Material[0];
+
+        public Material sharedMaterial
+        {
+            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
+            set => sharedMaterials = new[] { value };
+        }
+
+        public void SetSharedMaterials(List<Material> materials) => sharedMaterials = materials.ToArray();
+        public void GetSharedMaterials(List<Material> materials)
+        {
+            materials.Clear();
+            materials.AddRange(sharedMaterials);
+        }
+
+        /// <summary>Fills the given block with exactly what was last set.</summary>
+        public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
+
+        /// <summary>Null clears the renderer's block.</summary>
+        public void SetPropertyBlock(MaterialPropertyBlock properties)
+        {
+            if (properties == null)
+                block.Clear();
+            else
+                block.CopyFrom(properties);
+        }
+    }
+
+    public class MeshRenderer : Renderer { }
+
+    public static class RenderSettings
+    {
+        public static Material skybox { get; set; }
+        public static Color ambientSkyColor { get; set; }
+        public static Color ambientEquatorColor { get; set; }
+        public static Color ambientGroundColor { get; set; }
+        public static float ambientIntensity { get; set; } = 1f;
+    }
+}
