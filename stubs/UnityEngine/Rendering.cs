@@ -111,7 +111,7 @@ namespace UnityEngine
         public Material sharedMaterial
         {
             get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
-            set => sharedMaterials = new[] { value };
+            set { if (sharedMaterials.Length > 0) sharedMaterials[0] = value; else sharedMaterials = new[] { value }; }
         }
 
         public void SetSharedMaterials(List<Material> materials) => sharedMaterials = materials.ToArray();
