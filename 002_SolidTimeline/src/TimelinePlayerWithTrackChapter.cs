@@ -708,6 +708,8 @@ namespace Solid.Timeline
             if (playableDirector.state == PlayState.Playing)
             {
                 pausePlay = false;
+                // In manual mode the time moves only here: by the frame time at the root's speed.
+                playableDirector.playableGraph.Evaluate(Time.deltaTime);
                 tempTime = playableDirector.time;
 
                 if (CurrentChapter.Value == null)
