@@ -57,3 +57,13 @@ public class TimelineScene
         return all;
     }
 }
+
+public static class Near
+{
+    /// <summary>Equal within the engine's vector tolerance.</summary>
+    public static void Equal(Vector3 expected, Vector3 actual) =>
+        Xunit.Assert.True(expected == actual, $"expected {expected.ToString("F5")}, got {actual.ToString("F5")}");
+
+    public static void Equal(Color expected, Color actual) =>
+        Xunit.Assert.True(expected == actual, $"expected {expected}, got {actual}");
+}

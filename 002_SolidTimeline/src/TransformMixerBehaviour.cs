@@ -1113,9 +1113,7 @@ namespace Solid.Timeline
                         {
                             var clipStart = inputBehaviour.Info.GetStartScale(track);
                             clipStart = Vector3.Lerp(startScale, clipStart, easeOutFactor);
-                            // Scale start values are filtered with the position axis mask, not the
-                            // scale mask.
-                            startScale = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(startScale, clipStart);
+                            startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                         }
                         else if (previousInput != null)
                         {
@@ -1131,7 +1129,7 @@ namespace Solid.Timeline
                                 timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                             {
                                 var clipStart = inputBehaviour.Info.GetStartScale(track);
-                                startScale = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(startScale, clipStart);
+                                startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                             }
                             else
                             {
@@ -1153,7 +1151,7 @@ namespace Solid.Timeline
                                  timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                         {
                             var clipStart = inputBehaviour.Info.GetStartScale(track);
-                            startScale = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(startScale, clipStart);
+                            startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                         }
                         else
                         {
