@@ -186,7 +186,22 @@ namespace Solid.Timeline
         }
         public void SetPossiblePropertyNames(Material material, ClipType clipType)
         {
-
+            possiblePropertyNames.Clear();
+            switch (clipType)
+            {
+                case ClipType.SetFloat:
+                    possiblePropertyNames.AddRange(material.GetPropertyNames(MaterialPropertyType.Float));
+                    break;
+                case ClipType.SetColor:
+                case ClipType.SetVector4:
+                case ClipType.SetVector3:
+                case ClipType.SetVector2:
+                    possiblePropertyNames.AddRange(material.GetPropertyNames(MaterialPropertyType.Vector));
+                    break;
+                case ClipType.SetTexture:
+                    possiblePropertyNames.AddRange(material.GetPropertyNames(MaterialPropertyType.Texture));
+                    break;
+            }
         }
 
 		public void SetPossiblePropertyNames(VisualEffect material, ClipType clipType)

@@ -195,13 +195,14 @@ public class MaterialMixerPropertyHelper
 
     /// <summary>
     /// Builds an entry that holds the material's current value for the property named in info. Only
-    /// the type and name are copied, so the override flags stay at their defaults.
+    /// the type, name and slot are copied, so the override flags stay at their defaults.
     /// </summary>
     private RendererMaterialClipValueInfo GetStartValueInfo(RendererMaterialClipValueInfo info, Material material)
     {
         var newInfo = new RendererMaterialClipValueInfo();
         newInfo.PropertyName = info.PropertyName;
         newInfo.Type = info.Type;
+        newInfo.Index = info.Index;
 
         switch (info.Type)
         {
@@ -237,6 +238,7 @@ public class MaterialMixerPropertyHelper
         var newInfo = new RendererMaterialClipValueInfo();
         newInfo.PropertyName = info.PropertyName;
         newInfo.Type = info.Type;
+        newInfo.Index = info.Index;
         newInfo.OverrideEnd = info.OverrideEnd;
         newInfo.OverrideStart = info.OverrideStart;
 

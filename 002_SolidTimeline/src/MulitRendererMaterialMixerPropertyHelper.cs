@@ -246,6 +246,7 @@ namespace Solid.Timeline
             RendererMaterialClipValueInfo newInfo = new RendererMaterialClipValueInfo();
             newInfo.PropertyName = info.PropertyName;
             newInfo.Type = info.Type;
+            newInfo.Index = info.Index;
             switch (info.Type)
             {
                 case MaterialClipValueInfo.ClipType.SetMaterial:
@@ -281,6 +282,7 @@ namespace Solid.Timeline
             RendererMaterialClipValueInfo newInfo = new RendererMaterialClipValueInfo();
             newInfo.PropertyName = info.PropertyName;
             newInfo.Type = info.Type;
+            newInfo.Index = info.Index;
             newInfo.OverrideEnd = info.OverrideEnd;
             newInfo.OverrideStart = info.OverrideStart;
 
@@ -638,9 +640,7 @@ namespace Solid.Timeline
         /// </summary>
         ClipData<float> CacheClipFloatValue(int rendererIndex, int materialIndex, int clipIndex, string propertyName)
         {
-            // Looked up with renderer 0, not rendererIndex, so every renderer uses renderer 0's
-            // original value for this slot and property.
-            float startValue = StartValueManagerFloat.GetValue(0, materialIndex, propertyName);
+            float startValue = StartValueManagerFloat.GetValue(rendererIndex, materialIndex, propertyName);
             ClipData<float> clipInfoValues = new ClipData<float>();
             foreach (var info in InfoMaterials[clipIndex][rendererIndex][materialIndex])
             {
@@ -861,9 +861,7 @@ namespace Solid.Timeline
         /// </summary>
         ClipData<Vector4> CacheClipVector4Value(int rendererIndex, int materialIndex, int clipIndex, string propertyName)
         {
-            // Looked up with renderer 0, as for floats, so all renderers share renderer 0's
-            // original value.
-            Vector4 startValue = StartValueManagerVector4.GetValue(0, materialIndex, propertyName);
+            Vector4 startValue = StartValueManagerVector4.GetValue(rendererIndex, materialIndex, propertyName);
             ClipData<Vector4> clipInfoValues = new ClipData<Vector4>();
             foreach (var info in InfoMaterials[clipIndex][rendererIndex][materialIndex])
             {
@@ -1182,8 +1180,7 @@ namespace Solid.Timeline
         /// </summary>
         ClipData<Texture> CacheClipTextureValue(int rendererIndex, int materialIndex, int clipIndex, string propertyName)
         {
-            // Looked up with renderer 0, as for floats and vectors.
-            Texture startValue = StartValueManagerTexture.GetValue(0, materialIndex, propertyName);
+            Texture startValue = StartValueManagerTexture.GetValue(rendererIndex, materialIndex, propertyName);
             ClipData<Texture> clipInfoValues = new ClipData<Texture>();
             foreach (var info in InfoMaterials[clipIndex][rendererIndex][materialIndex])
             {

@@ -117,10 +117,8 @@ namespace Solid.Timeline
                     for (int j = 0; j < materialTrackInfo.Renderers.Count; j++)
                     {
                         helper.InfoMaterials[i].Add(new List<List<RendererMaterialClipValueInfo>>());
-                        // One slot list is added per entry in cachedMaterials, which is one per
-                        // renderer, not one per material. info.Index is used as the slot index, so
-                        // it must be lower than the renderer count or the Add below throws.
-                        foreach (List<Material> materials in cachedMaterials)
+                        // One slot list per material of renderer j; info.Index is the slot index.
+                        foreach (Material material in cachedMaterials[j])
                         {
                             helper.InfoMaterials[i][j].Add(new List<RendererMaterialClipValueInfo>());
                         }

@@ -106,20 +106,22 @@ namespace UnityEngine
     {
         private readonly MaterialPropertyBlock block = new MaterialPropertyBlock();
 
-        public Material[] sharedMaterials { get; set; } = new Material[0];
+        private Material[] materials = new Material[0];
+
+        /// <summary>A copy of the renderer's materials, as the engine gives.</summary>
+        public Material[] sharedMaterials
+        {
+            get => (Material[])materials.Clone();
+            set => materials = (Material[])value.Clone();
+        }
 
         public Material sharedMaterial
         {
-            get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
-            set { if (sharedMaterials.Length > 0) sharedMaterials[0] = value; else sharedMaterials = new[] { value }; }
+            get => materials.Length > 0 ? materials[0] : null;
+            set { if (materials.Length > 0) materials[0] = value; else materials = new[] { value }; }
         }
 
-        public void SetSharedMaterials(List<Material> materials) => sharedMaterials = materials.ToArray();
-        public void GetSharedMaterials(List<Material> materials)
-        {
-            materials.Clear();
-            materials.AddRange(sharedMaterials);
-        }
+        public void SetSharedMaterials(List<Material> materials) => this.materials = materials.ToArray();
 
         /// <summary>Fills the given block with exactly what was last set.</summary>
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(block);
