@@ -605,7 +605,7 @@ namespace Solid.Timeline
 
                                     if (texture != null)
                                     {
-                                        cachedVisualEffect.SetTexture(item.PropertyName, item.ValueTexture);
+                                        cachedVisualEffect.SetTexture(item.PropertyName, texture);
                                     }
                                 }
                             }
