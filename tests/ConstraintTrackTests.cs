@@ -34,12 +34,6 @@ public class ConstraintTrackTests
         return new SourceInfo { ExposedSourceTransform = new ExposedReference<Transform> { exposedName = transform.name }, TargetWeight = weight };
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     private (ParentConstraint, ParentConstraintTrack) Parent(double easeIn = 1)
     {
         var constraint = Constraint<ParentConstraint>();
@@ -66,7 +60,7 @@ public class ConstraintTrackTests
     public void AFinishedClipHoldsItsTargets()
     {
         var (constraint, _) = Parent();
-        At(3);
+        scene.At(3);
         Assert.Equal("1 0.2 0.5", Weights(constraint));
     }
 
@@ -74,11 +68,11 @@ public class ConstraintTrackTests
     public void ResetPutsBackTheCapturedWeightsOnlyWhenOn()
     {
         var (constraint, track) = Parent();
-        At(3);
+        scene.At(3);
         scene.Director.Stop();
         Assert.Equal("0 1 1", Weights(constraint));
         track.ResetOnPlayableDestroy = false;
-        At(3);
+        scene.At(3);
         scene.Director.Stop();
         Assert.Equal(1f, constraint.weight);
     }
@@ -125,7 +119,7 @@ public class ConstraintTrackTests
     {
         var (constraint, track) = Parent();
         scene.Director.SetGenericBinding(track, null);
-        At(1);
+        scene.At(1);
         Assert.Equal("0 1 1", Weights(constraint));
     }
 }

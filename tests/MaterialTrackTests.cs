@@ -35,12 +35,6 @@ public class MaterialTrackTests
         return renderer;
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     // ProjectMaterialTrack
 
     private ProjectMaterialTrack projectTrack;
@@ -77,9 +71,9 @@ public class MaterialTrackTests
         var material = Mat("M", 1);
         ProjectClip(material, 0, 2, easeIn: 1).Add(Info<MaterialClipValueInfo>(ClipType.SetFloat, 3));
         ProjectClip(material, 3, 2).Add(Info<MaterialClipValueInfo>(ClipType.SetFloat, 5));
-        At(0.5);
+        scene.At(0.5);
         Assert.Equal(2f, material.GetFloat("_Glow"), 4);
-        At(4);
+        scene.At(4);
         Assert.Equal(5f, material.GetFloat("_Glow"), 4);
         scene.Director.Stop();
         Assert.Equal(1f, material.GetFloat("_Glow"));
@@ -110,7 +104,7 @@ public class MaterialTrackTests
         infos[0].PropertyName = "_Missing";
         infos.Add(Info<MaterialClipValueInfo>(ClipType.SetFloat, 3));
         infos[1].PropertyName = "";
-        At(1);
+        scene.At(1);
         Assert.False(material.HasProperty("_Missing"));
         Assert.Equal(1f, material.GetFloat("_Glow"));
     }
@@ -155,9 +149,9 @@ public class MaterialTrackTests
         var swap = Info<RendererMaterialClipValueInfo>(ClipType.SetMaterial, 0, 1);
         swap.ValueMaterial = Mat("C", 7);
         SingleClip(renderer, 1, 1).Add(swap);
-        At(1.5);
+        scene.At(1.5);
         Assert.Equal("C", renderer.sharedMaterials[1].name);
-        At(3);
+        scene.At(3);
         Assert.Equal("B", renderer.sharedMaterials[1].name);
     }
 
@@ -171,7 +165,7 @@ public class MaterialTrackTests
         var tint = Info<RendererMaterialClipValueInfo>(ClipType.SetColor, 0, 1);
         tint.PropertyName = "_Tint";
         SingleClip(renderer, 2, 1).Add(tint);
-        At(2.5);
+        scene.At(2.5);
         Assert.Equal(2f, renderer.sharedMaterials[1].GetFloat("_Glow"), 4);
         Assert.Equal(0f, renderer.sharedMaterials[0].GetFloat("_Glow"));
     }
@@ -212,7 +206,7 @@ public class MaterialTrackTests
         scene.RunTo(0.5);
         Assert.Equal(1f, first.sharedMaterials[2].GetFloat("_Glow"), 4);
         Assert.Equal(6f, second.sharedMaterials[2].GetFloat("_Glow"), 4);
-        At(3);
+        scene.At(3);
         Assert.Equal(10f, second.sharedMaterials[2].GetFloat("_Glow"), 4);
         scene.Director.Stop();
         Assert.Equal(new[] { "D", "E", "F" }, second.sharedMaterials.Select(m => m.name));
@@ -231,7 +225,7 @@ public class MaterialTrackTests
         tint.PropertyName = "_Tint";
         var track = scene.Timeline.GetOutputTracks().Single();
         ((RendererMaterialAsset)TimelineScene.Clip<RendererMaterialAsset>(track, 3, 1).asset).Infos.Add(tint);
-        At(3.5);
+        scene.At(3.5);
         Assert.Equal(2f, renderer.sharedMaterials[1].GetFloat("_Glow"), 4);
         Assert.Equal(0f, renderer.sharedMaterials[0].GetFloat("_Glow"));
     }
@@ -245,7 +239,7 @@ public class MaterialTrackTests
         var swap = Info<RendererMaterialClipValueInfo>(ClipType.SetMaterial, 0, 1);
         swap.ValueMaterial = Mat("Z", 0);
         infos.Add(swap);
-        At(1.5);
+        scene.At(1.5);
         Assert.Equal(new[] { "B", "Z" }, second.sharedMaterials.Select(m => m.name));
         Application.isPlaying = false;
         scene.Director.RebuildGraph();

@@ -21,12 +21,6 @@ public class RenderSettingsTrackTests
         RenderSettings.ambientIntensity = 1;
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     private RenderSettingsAmbientTrack ambientTrack;
 
     private RenderSettingsAmbientInfo Ambient(double start, double duration, double easeIn = 0)
@@ -61,14 +55,14 @@ public class RenderSettingsTrackTests
         info.OverrideStart = true;
         info.OverrideEnd = true;
         ((RenderSettingsAmbientAsset)TimelineScene.Clip<RenderSettingsAmbientAsset>(ambientTrack, 3, 1).asset).Info = null;
-        At(0.5);
+        scene.At(0.5);
         Assert.Equal(3f, RenderSettings.ambientIntensity);
-        At(2.5);
+        scene.At(2.5);
         Assert.Equal(3f, RenderSettings.ambientIntensity);
-        At(3.5);
+        scene.At(3.5);
         Assert.Equal(3f, RenderSettings.ambientIntensity);
         info.OverrideEnd = false;
-        At(2.5);
+        scene.At(2.5);
         Assert.Equal(1f, RenderSettings.ambientIntensity);
     }
 
@@ -89,7 +83,7 @@ public class RenderSettingsTrackTests
         info.Color = Color.white;
         info.OverrideEnd = true;
         scene.Director.RebuildGraph();
-        At(3);
+        scene.At(3);
         Near.Equal(Color.white, sky.GetColor("_Tint"));
     }
 
@@ -118,7 +112,7 @@ public class RenderSettingsTrackTests
     public void SkyboxStaysAfterASceneWasLoaded()
     {
         SkyboxClip();
-        At(1);
+        scene.At(1);
         var copy = RenderSettings.skybox;
         SceneManager.LoadScene("Next");
         scene.Director.Stop();
@@ -130,7 +124,7 @@ public class RenderSettingsTrackTests
     {
         var info = SkyboxClip();
         info.PropertyName = "_Missing";
-        At(1);
+        scene.At(1);
         Assert.False(RenderSettings.skybox.HasProperty("_Missing"));
         Application.isPlaying = false;
         scene.Director.RebuildGraph();

@@ -24,12 +24,6 @@ public class TimelinePlayerActionTests
         return info;
     }
 
-    private void DriveTo(double time)
-    {
-        drive.Director.time = time;
-        drive.Director.Evaluate();
-    }
-
     [Fact]
     public void TheDrivingTimelineCommandsTheChapterPlayer()
     {
@@ -57,22 +51,22 @@ public class TimelinePlayerActionTests
         Action(TimelinePlayAction.Pause, 5);
         Action(TimelinePlayAction.Stop, 6);
 
-        DriveTo(0.1);
-        DriveTo(0.3);
+        drive.At(0.1);
+        drive.At(0.3);
         Assert.Equal("B", chapters.Current);
-        DriveTo(1.2);
+        drive.At(1.2);
         Assert.Equal("B", chapters.Current);
-        DriveTo(0.2);
+        drive.At(0.2);
         Assert.Equal("C", chapters.Current);
-        DriveTo(2.2);
+        drive.At(2.2);
         Assert.Equal("B", chapters.Current);
-        DriveTo(3.2);
+        drive.At(3.2);
         Assert.Equal(("C", 5.0), (chapters.Current, chapters.Director.time));
-        DriveTo(4.2);
+        drive.At(4.2);
         Assert.Equal(("B", 2.0, PlayState.Playing), (chapters.Current, chapters.Director.time, chapters.Director.state));
-        DriveTo(5.2);
+        drive.At(5.2);
         Assert.Equal(PlayState.Paused, chapters.Director.state);
-        DriveTo(6.2);
+        drive.At(6.2);
         Assert.False(chapters.Director.playableGraph.IsValid());
     }
 
@@ -80,13 +74,13 @@ public class TimelinePlayerActionTests
     public void DestroyingTheGraphRunsTheResetActionWhenResetIsOn()
     {
         SceneLoader.Set(track, "ResetAction", new TimelinePlayerActionInfo { Action = TimelinePlayAction.Play });
-        DriveTo(0.1);
+        drive.At(0.1);
         drive.Director.Stop();
         Assert.Equal(PlayState.Playing, chapters.Director.state);
 
         chapters.Player.Pause();
         track.ResetOnPlayableDestroy = false;
-        DriveTo(0.1);
+        drive.At(0.1);
         drive.Director.Stop();
         Assert.Equal(PlayState.Paused, chapters.Director.state);
     }
@@ -96,7 +90,7 @@ public class TimelinePlayerActionTests
     {
         drive.Director.SetGenericBinding(track, null);
         Action(TimelinePlayAction.NextChapter, 0);
-        DriveTo(0.1);
+        drive.At(0.1);
         Assert.Equal("A", chapters.Current);
     }
 }

@@ -204,6 +204,17 @@ public class TimelinePlayerTests
     }
 
     [Fact]
+    public void AnAnimatorBindingIsResetThroughItsTransform()
+    {
+        scene.Director.SetGenericBinding(track, cube.AddComponent<Animator>());
+        player.ReflectionBasedResetOnStop = true;
+        scene.Loop.Begin();
+        cube.transform.position = new Vector3(5, 0, 0);
+        player.Stop();
+        Assert.Equal(Vector3.zero, cube.transform.position);
+    }
+
+    [Fact]
     public void ResetFilterLimitsTheResetToItsProperties()
     {
         track.ResetOnPlayableDestroy = false;

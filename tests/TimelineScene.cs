@@ -42,6 +42,13 @@ public class TimelineScene
         Director.Play();
     }
 
+    /// <summary>Shows the given time, as scrubbing the timeline does.</summary>
+    public void At(double time)
+    {
+        Director.time = time;
+        Director.Evaluate();
+    }
+
     /// <summary>Plays frames of 0.25 s until the director's time reaches the given time.</summary>
     public void RunTo(double time)
     {

@@ -19,12 +19,6 @@ public class TransformTrackTests
         return ((TransformAsset)TimelineScene.Clip<TransformAsset>(track, start, duration).asset).Info;
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     [Fact]
     public void TheCubeMovesTurnsAndScalesOnTheFrameLoop()
     {
@@ -57,11 +51,11 @@ public class TransformTrackTests
         info.PositionMode = SetMode.Absolute;
         info.PositionSpace = Space.World;
         info.TargetPosition = new Vector3(14, 0, 0);
-        At(2);
+        scene.At(2);
         Near.Equal(new Vector3(14, 0, 0), cube.transform.position);
         info.PositionSpace = Space.Self;
         scene.Director.RebuildGraph();
-        At(2);
+        scene.At(2);
         Near.Equal(new Vector3(14, 0, 0), cube.transform.localPosition);
     }
 
@@ -77,7 +71,7 @@ public class TransformTrackTests
         info.ScaleMode = SetMode.Absolute;
         info.TargetScale = new Vector3(3, 3, 3);
         info.AnimateScaleForAxis = new BoolVector3 { X = false };
-        At(2);
+        scene.At(2);
         Near.Equal(new Vector3(5, 1, 1), cube.transform.position);
         Near.Equal(new Vector3(1, 3, 3), cube.transform.localScale);
     }
@@ -91,7 +85,7 @@ public class TransformTrackTests
         info.StartScale = new Vector3(2, 2, 2);
         info.TargetScale = new Vector3(3, 3, 3);
         info.AnimateScaleForAxis = new BoolVector3 { Y = false, Z = false };
-        At(1);
+        scene.At(1);
         Near.Equal(new Vector3(2.5f, 1, 1), cube.transform.localScale);
     }
 
@@ -110,7 +104,7 @@ public class TransformTrackTests
         info.ExposedStartPositionTransform.exposedName = "start";
         info.ExposedTargetPositionTransform.exposedName = "target";
         info.TargetPosition = new Vector3(0, 1, 0);
-        At(1);
+        scene.At(1);
         Near.Equal(new Vector3(2, 0.5f, 2), cube.transform.position);
     }
 
@@ -121,14 +115,14 @@ public class TransformTrackTests
         info.PositionMode = SetMode.Absolute;
         info.TargetPosition = new Vector3(4, 0, 0);
         info.PositionCurveIterationsValue = 2;
-        At(0.5);
+        scene.At(0.5);
         Near.Equal(new Vector3(2, 0, 0), cube.transform.position);
         info.PositionCurveIterationMode = IterationMode.PingPong;
-        At(1.5);
+        scene.At(1.5);
         Near.Equal(new Vector3(2, 0, 0), cube.transform.position);
         info.PositionCurveIterationType = IterationType.ByTime;
         info.PositionCurveIterationsValue = 0.5f;
-        At(0.25);
+        scene.At(0.25);
         Near.Equal(new Vector3(2, 0, 0), cube.transform.position);
     }
 
@@ -140,10 +134,10 @@ public class TransformTrackTests
         info.UseEulerAnglesForCalculation = true;
         info.TargetRotation = new Vector3(0, 90, 0);
         info.NumberOfRotations = new Vector3Int(0, 1, 0);
-        At(1);
+        scene.At(1);
         Near.Equal(new Vector3(0, 225, 0), cube.transform.eulerAngles);
         info.RotationDirection = RotationDirection.Counterclockwise;
-        At(1);
+        scene.At(1);
         Near.Equal(new Vector3(0, 45, 0), cube.transform.eulerAngles);
     }
 
@@ -155,7 +149,7 @@ public class TransformTrackTests
         info.RotateAroundMode = SetUniverseMode.Global;
         info.RotationAxis = Vector3.up;
         info.TargetRotateAroundAngle = 90;
-        At(2);
+        scene.At(2);
         Near.Equal(new Vector3(0, 0, -2), cube.transform.position);
         Near.Equal(new Vector3(0, 90, 0), cube.transform.eulerAngles);
     }
@@ -169,13 +163,13 @@ public class TransformTrackTests
         var second = Clip(3, 2);
         second.PositionMode = SetMode.Relative;
         second.TargetPosition = new Vector3(0, 4, 0);
-        At(4);
+        scene.At(4);
         Near.Equal(new Vector3(4, 2, 0), cube.transform.position);
         var third = Clip(4.5, 2);
         third.PositionMode = SetMode.Absolute;
         third.TargetPosition = new Vector3(0, 0, 0);
         scene.Director.RebuildGraph();
-        At(4.75);
+        scene.At(4.75);
         Assert.InRange(cube.transform.position.x, 0.01f, 3.99f);
     }
 
@@ -185,11 +179,11 @@ public class TransformTrackTests
         var info = Clip();
         info.PositionMode = SetMode.Absolute;
         info.TargetPosition = new Vector3(4, 0, 0);
-        At(1);
+        scene.At(1);
         scene.Director.Stop();
         Near.Equal(Vector3.zero, cube.transform.position);
         track.ResetOnPlayableDestroy = false;
-        At(1);
+        scene.At(1);
         scene.Director.Stop();
         Near.Equal(new Vector3(2, 0, 0), cube.transform.position);
     }
@@ -201,7 +195,7 @@ public class TransformTrackTests
         info.PositionMode = SetMode.Absolute;
         info.TargetPosition = new Vector3(4, 0, 0);
         scene.Director.SetGenericBinding(track, null);
-        At(1);
+        scene.At(1);
         Near.Equal(Vector3.zero, cube.transform.position);
     }
 }

@@ -43,12 +43,6 @@ public class TweenTrackTests
         return track;
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     [Fact]
     public void RendererFloatTweenWritesThePropertyBlockAndKeepsItsOtherEntries()
     {
@@ -97,7 +91,7 @@ public class TweenTrackTests
         var track = FloatTrack();
         FloatClip(track, 0, 2, 0, 0);
         track.GetClips().Single().easeOutDuration = 1;
-        At(1.5);
+        scene.At(1.5);
         Assert.Equal(0.5f, Glow, 5);
     }
 
@@ -107,7 +101,7 @@ public class TweenTrackTests
         var track = FloatTrack();
         FloatClip(track, 0, 2, 1, 1).OverrideEnd = true;
         FloatClip(track, 1, 2, 3, 3);
-        At(1.5);
+        scene.At(1.5);
         Assert.Equal(0.5f * 0.5f + 1.5f * 0.5f, Glow, 5);
     }
 
@@ -116,15 +110,15 @@ public class TweenTrackTests
     {
         var track = FloatTrack();
         var info = FloatClip(track, 1, 2, 0.25f, 0.75f);
-        At(0.5);
+        scene.At(0.5);
         Assert.Equal(0f, Glow);
         info.OverrideStart = true;
-        At(0.5);
+        scene.At(0.5);
         Assert.Equal(0.25f, Glow);
-        At(4);
+        scene.At(4);
         Assert.Equal(0f, Glow);
         info.OverrideEnd = true;
-        At(4);
+        scene.At(4);
         Assert.Equal(0.75f, Glow);
     }
 
@@ -134,7 +128,7 @@ public class TweenTrackTests
         var track = FloatTrack();
         FloatClip(track, 0, 2, 1, 1).PropertyName = "_Missing";
         FloatClip(track, 0, 2, 1, 1).PropertyName = "";
-        At(1);
+        scene.At(1);
         var block = new MaterialPropertyBlock();
         renderer.GetPropertyBlock(block);
         Assert.True(block.isEmpty);

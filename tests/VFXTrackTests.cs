@@ -25,12 +25,6 @@ public class VFXTrackTests
         effect.SetTexture("Main", original);
     }
 
-    private void At(double time)
-    {
-        scene.Director.time = time;
-        scene.Director.Evaluate();
-    }
-
     private static MaterialClipValueInfo Rate(float value) =>
         new MaterialClipValueInfo { Type = ClipType.SetFloat, PropertyName = "Rate", ValueFloat = value };
 
@@ -70,9 +64,9 @@ public class VFXTrackTests
         Clip<VFXMaterialTrack, VFXMaterialAsset>(0, 2, easeIn: 1).Add(Rate(3));
         var tint = new MaterialClipValueInfo { Type = ClipType.SetColor, PropertyName = "Tint", ValueColorNormal = Color.white };
         Clip<VFXMaterialTrack, VFXMaterialAsset>(2, 2).Add(tint);
-        At(0.5);
+        scene.At(0.5);
         Assert.Equal(2f, effect.GetFloat("Rate"), 4);
-        At(3);
+        scene.At(3);
         Assert.Equal((Vector4)Color.white, effect.GetVector4("Tint"));
         scene.Director.Stop();
         Assert.Equal(1f, effect.GetFloat("Rate"));
@@ -100,7 +94,7 @@ public class VFXTrackTests
         infos[0].PropertyName = "Missing";
         infos.Add(Rate(3));
         infos[1].PropertyName = "";
-        At(1);
+        scene.At(1);
         Assert.Equal(1f, effect.GetFloat("Rate"));
     }
 
@@ -122,9 +116,9 @@ public class VFXTrackTests
         first.OverrideEnd = true;
         Clip<VFXMaterialTrack2, VFXMaterialAsset2>(0, 1).Add(first);
         Clip<VFXMaterialTrack2, VFXMaterialAsset2>(2, 1).Add(Rate(4));
-        At(1.5);
+        scene.At(1.5);
         Assert.Equal(2f, effect.GetFloat("Rate"), 4);
-        At(2.5);
+        scene.At(2.5);
         Assert.Equal(4f, effect.GetFloat("Rate"), 4);
         scene.Director.Stop();
         Assert.Equal(1f, effect.GetFloat("Rate"));
@@ -134,9 +128,9 @@ public class VFXTrackTests
     public void VFXMaterialTrack2SetsTheTextureOfTheClipState()
     {
         Clip<VFXMaterialTrack2, VFXMaterialAsset2>(0, 1).Add(new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "Main", ValueTexture = clipTexture });
-        At(0.5);
+        scene.At(0.5);
         Assert.Same(clipTexture, effect.GetTexture("Main"));
-        At(1.5);
+        scene.At(1.5);
         Assert.Same(original, effect.GetTexture("Main"));
     }
 
@@ -164,7 +158,7 @@ public class VFXTrackTests
     public void VFXAnimationTrackTweensAColourWithItsEase()
     {
         Animation(Solid.Timeline.Type.Color, easeIn: 2);
-        At(1);
+        scene.At(1);
         Assert.Equal(new Vector4(0.25f, 0.25f, 0.25f, 0.5f), effect.GetVector4("Tint"));
     }
 }
