@@ -12,13 +12,8 @@ namespace UnityEngine.Animations
     public interface IConstraint
     {
         float weight { get; set; }
-        bool constraintActive { get; set; }
-        int sourceCount { get; }
         void GetSources(List<ConstraintSource> sources);
         void SetSources(List<ConstraintSource> sources);
-        ConstraintSource GetSource(int index);
-        void SetSource(int index, ConstraintSource source);
-        int AddSource(ConstraintSource source);
     }
 
     public abstract class Constraint : Behaviour, IConstraint
@@ -26,8 +21,6 @@ namespace UnityEngine.Animations
         private readonly List<ConstraintSource> sources = new List<ConstraintSource>();
 
         public float weight { get; set; } = 1f;
-        public bool constraintActive { get; set; }
-        public int sourceCount => sources.Count;
 
         public void GetSources(List<ConstraintSource> sources)
         {
@@ -39,15 +32,6 @@ namespace UnityEngine.Animations
         {
             this.sources.Clear();
             this.sources.AddRange(sources);
-        }
-
-        public ConstraintSource GetSource(int index) => sources[index];
-        public void SetSource(int index, ConstraintSource source) => sources[index] = source;
-
-        public int AddSource(ConstraintSource source)
-        {
-            sources.Add(source);
-            return sources.Count - 1;
         }
     }
 

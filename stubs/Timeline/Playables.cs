@@ -15,27 +15,17 @@ namespace UnityEngine.Playables
 
     public enum DirectorUpdateMode
     {
-        DSPClock,
         GameTime,
-        UnscaledGameTime,
         Manual,
     }
 
     public enum DirectorWrapMode
     {
-        Hold,
-        Loop,
         None,
     }
 
     public struct FrameData
     {
-        public float deltaTime { get; internal set; }
-        public float weight { get; internal set; }
-        public float effectiveWeight { get; internal set; }
-        public double effectiveSpeed { get; internal set; }
-        public PlayState effectivePlayState { get; internal set; }
-        public ulong frameId { get; internal set; }
     }
 
     public interface IPlayableBehaviour { }
@@ -48,7 +38,6 @@ namespace UnityEngine.Playables
         public virtual void OnGraphStart(Playable playable) { }
         public virtual void OnGraphStop(Playable playable) { }
         public virtual void PrepareData(Playable playable, FrameData info) { }
-        public virtual void PrepareFrame(Playable playable, FrameData info) { }
         public virtual void ProcessFrame(Playable playable, FrameData info, object playerData) { }
         public virtual object Clone() => MemberwiseClone();
     }
@@ -125,15 +114,11 @@ namespace UnityEngine.Playables
         private static PlayableNode Node<U>(U playable) where U : struct, IPlayable =>
             playable.GetHandle().node ?? throw new InvalidOperationException("The playable is null");
 
-        public static bool IsValid<U>(this U playable) where U : struct, IPlayable => playable.GetHandle().node != null && playable.GetHandle().node.graph.IsValid();
         public static PlayableGraph GetGraph<U>(this U playable) where U : struct, IPlayable => Node(playable).graph;
         public static int GetInputCount<U>(this U playable) where U : struct, IPlayable => Node(playable).inputs.Count;
         public static Playable GetInput<U>(this U playable, int inputPort) where U : struct, IPlayable => new Playable(Node(playable).inputs[inputPort]);
         public static float GetInputWeight<U>(this U playable, int inputIndex) where U : struct, IPlayable => Node(playable).weights[inputIndex];
-        public static void SetInputWeight<U>(this U playable, int inputIndex, float weight) where U : struct, IPlayable => Node(playable).weights[inputIndex] = weight;
         public static double GetTime<U>(this U playable) where U : struct, IPlayable => Node(playable).Time;
-        public static void SetTime<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).Time = value;
-        public static double GetSpeed<U>(this U playable) where U : struct, IPlayable => Node(playable).speed;
         public static void SetSpeed<U>(this U playable, double value) where U : struct, IPlayable => Node(playable).speed = value;
     }
 
@@ -153,8 +138,6 @@ namespace UnityEngine.Playables
     public struct PlayableBinding
     {
         public Object sourceObject { get; internal set; }
-        public string streamName { get; internal set; }
-        public Type outputTargetType { get; internal set; }
     }
 
     /// <summary>
@@ -168,7 +151,6 @@ namespace UnityEngine.Playables
         private readonly List<(TrackAsset track, PlayableNode mixer)> outputs = new List<(TrackAsset, PlayableNode)>();
         private PlayableNode root;
         private bool valid;
-        private ulong frameId;
 
         internal PlayableGraph() { }
 
@@ -221,13 +203,13 @@ namespace UnityEngine.Playables
         public void Evaluate(float deltaTime = 0f)
         {
             director.time += deltaTime * root.speed;
-            EvaluateFrame(deltaTime);
+            EvaluateFrame();
         }
 
-        internal void EvaluateFrame(float deltaTime)
+        internal void EvaluateFrame()
         {
             double time = director.time;
-            var frame = new FrameData { deltaTime = deltaTime, weight = 1f, effectiveWeight = 1f, effectiveSpeed = root.speed, effectivePlayState = director.state, frameId = ++frameId };
+            var frame = new FrameData();
             foreach (var (track, mixer) in outputs)
             {
                 var clips = track.GetClips().ToList();
@@ -238,12 +220,7 @@ namespace UnityEngine.Playables
                         mixer.inputs[i].time = time - clips[i].start;
                 }
                 mixer.time = time;
-                if (mixer.behaviour is PlayableBehaviour behaviour)
-                {
-                    var playable = new Playable(mixer);
-                    behaviour.PrepareFrame(playable, frame);
-                    behaviour.ProcessFrame(playable, frame, director.GetGenericBinding(track));
-                }
+                (mixer.behaviour as PlayableBehaviour)?.ProcessFrame(new Playable(mixer), frame, director.GetGenericBinding(track));
             }
         }
 
@@ -300,7 +277,7 @@ namespace UnityEngine.Playables
         {
             EnsureGraph();
             if (graph.IsValid())
-                graph.EvaluateFrame(0f);
+                graph.EvaluateFrame();
         }
 
         public void RebuildGraph()
@@ -316,18 +293,7 @@ namespace UnityEngine.Playables
                 return;
             graph.Evaluate(deltaTime);
             if (time > duration)
-            {
-                if (extrapolationMode == DirectorWrapMode.Loop && duration > 0)
-                    time %= duration;
-                else if (extrapolationMode == DirectorWrapMode.Hold)
-                    time = duration;
-                else
-                {
-                    Stop();
-                    return;
-                }
-                graph.EvaluateFrame(0f);
-            }
+                Stop();
         }
 
         public Object GetGenericBinding(Object key) => key != null && bindings.TryGetValue(key, out var value) ? value : null;
@@ -335,6 +301,5 @@ namespace UnityEngine.Playables
 
         public void SetReferenceValue(PropertyName id, Object value) => references[id] = value;
         public Object GetReferenceValue(PropertyName id, out bool idValid) => (idValid = references.TryGetValue(id, out var value)) ? value : null;
-        public void ClearReferenceValue(PropertyName id) => references.Remove(id);
     }
 }

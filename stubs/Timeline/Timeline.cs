@@ -71,7 +71,6 @@ namespace UnityEngine.Timeline
         internal TrackAsset parentTrack;
 
         public Object asset { get; set; }
-        public string displayName { get; set; } = "";
         public double start { get; set; }
         public double duration { get; set; }
         public double end => start + duration;
@@ -143,7 +142,7 @@ namespace UnityEngine.Timeline
         /// <summary>A new clip whose asset is a new T, from 0 for 5 seconds.</summary>
         public TimelineClip CreateClip<T>() where T : ScriptableObject, IPlayableAsset, new()
         {
-            var clip = new TimelineClip { asset = ScriptableObject.CreateInstance<T>(), parentTrack = this, duration = 5d, displayName = typeof(T).Name };
+            var clip = new TimelineClip { asset = ScriptableObject.CreateInstance<T>(), parentTrack = this, duration = 5d };
             clips.Add(clip);
             return clip;
         }
@@ -180,7 +179,7 @@ namespace UnityEngine.Timeline
         public IEnumerable<TrackAsset> GetOutputTracks() => tracks.ToList();
 
         public override IEnumerable<PlayableBinding> outputs =>
-            tracks.Select(t => new PlayableBinding { sourceObject = t, streamName = t.name }).ToList();
+            tracks.Select(t => new PlayableBinding { sourceObject = t }).ToList();
 
         /// <summary>The end of the last clip.</summary>
         public override double duration => tracks.Count > 0 ? tracks.Max(t => t.duration) : 0d;

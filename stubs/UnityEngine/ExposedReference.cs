@@ -18,7 +18,6 @@ namespace UnityEngine
     {
         void SetReferenceValue(PropertyName id, Object value);
         Object GetReferenceValue(PropertyName id, out bool idValid);
-        void ClearReferenceValue(PropertyName id);
     }
 
     [Serializable]

@@ -9,20 +9,13 @@ namespace UnityEngine
     {
         private static int nextInstanceId = 1;
         private readonly int instanceId = nextInstanceId++;
-        internal bool destroyed;
 
         public string name { get; set; } = "";
 
         public int GetInstanceID() => instanceId;
 
-        /// <summary>The engine's truth test: false for null and for a destroyed object.</summary>
-        public static implicit operator bool(Object exists) => !ReferenceEquals(exists, null) && !exists.destroyed;
-
-        public static void Destroy(Object obj)
-        {
-            if (!ReferenceEquals(obj, null))
-                obj.destroyed = true;
-        }
+        /// <summary>The engine's truth test: false for null.</summary>
+        public static implicit operator bool(Object exists) => !ReferenceEquals(exists, null);
 
         public override string ToString() => name;
     }

@@ -94,8 +94,6 @@ namespace UnityEngine
 
         public Collider() { all.Add(this); }
 
-        public bool enabled { get; set; } = true;
-
         internal virtual bool Hit(Ray ray, out float distance)
         {
             distance = 0f;
@@ -124,23 +122,21 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public int colliderInstanceID => collider ? collider.GetInstanceID() : 0;
-        public Vector3 point { get; internal set; }
-        public float distance { get; internal set; }
     }
 
     public static class Physics
     {
-        /// <summary>The nearest enabled collider the ray hits within maxDistance.</summary>
+        /// <summary>The nearest collider the ray hits within maxDistance.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = default;
             float best = maxDistance;
             foreach (var collider in Collider.all)
             {
-                if (collider && collider.enabled && collider.gameObject != null && collider.Hit(ray, out float distance) && distance <= best)
+                if (collider.gameObject != null && collider.Hit(ray, out float distance) && distance <= best)
                 {
                     best = distance;
-                    hitInfo = new RaycastHit { collider = collider, distance = distance, point = ray.GetPoint(distance) };
+                    hitInfo = new RaycastHit { collider = collider };
                 }
             }
             return hitInfo.collider != null;

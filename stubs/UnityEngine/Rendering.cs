@@ -57,7 +57,6 @@ namespace UnityEngine
         public Vector4 GetVector(string name) => vectors.TryGetValue(name, out var value) ? value : Vector4.zero;
         public Texture GetTexture(string name) => textures.TryGetValue(name, out var value) ? value : null;
         public bool HasFloat(string name) => floats.ContainsKey(name);
-        public bool HasColor(string name) => vectors.ContainsKey(name);
         public bool HasVector(string name) => vectors.ContainsKey(name);
         public bool HasTexture(string name) => textures.ContainsKey(name);
     }
@@ -65,7 +64,6 @@ namespace UnityEngine
     public class Material : Object
     {
         private readonly MaterialPropertyBlock properties = new MaterialPropertyBlock();
-        private readonly HashSet<string> colorNames = new HashSet<string>();
 
         public Material() { }
 
@@ -74,19 +72,14 @@ namespace UnityEngine
         {
             name = source.name;
             properties.CopyFrom(source.properties);
-            colorNames.UnionWith(source.colorNames);
         }
-
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public bool HasProperty(string name) => !string.IsNullOrEmpty(name) && (properties.HasFloat(name) || properties.HasVector(name) || properties.HasTexture(name));
         public bool HasFloat(string name) => !string.IsNullOrEmpty(name) && properties.HasFloat(name);
-        public bool HasColor(string name) => !string.IsNullOrEmpty(name) && colorNames.Contains(name);
-        public bool HasVector(string name) => !string.IsNullOrEmpty(name) && properties.HasVector(name);
         public bool HasTexture(string name) => !string.IsNullOrEmpty(name) && properties.HasTexture(name);
 
         public void SetFloat(string name, float value) => properties.SetFloat(name, value);
-        public void SetColor(string name, Color value) { properties.SetColor(name, value); colorNames.Add(name); }
+        public void SetColor(string name, Color value) => properties.SetColor(name, value);
         public void SetVector(string name, Vector4 value) => properties.SetVector(name, value);
         public void SetTexture(string name, Texture value) => properties.SetTexture(name, value);
         public float GetFloat(string name) => properties.GetFloat(name);
@@ -135,8 +128,6 @@ namespace UnityEngine
                 block.CopyFrom(properties);
         }
     }
-
-    public class MeshRenderer : Renderer { }
 
     public static class RenderSettings
     {

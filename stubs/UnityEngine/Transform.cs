@@ -46,10 +46,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform ? Vector3.Scale(parentTransform.lossyScale, localScale) : localScale;
 
-        public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-
         public Vector3 TransformPoint(Vector3 point)
         {
             var inParent = localPosition + localRotation * Vector3.Scale(localScale, point);
@@ -65,14 +61,6 @@ namespace UnityEngine
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            if (relativeTo == Space.Self)
-                localRotation = localRotation * Quaternion.Euler(eulers);
-            else
-                rotation = Quaternion.Euler(eulers) * rotation;
-        }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {

@@ -42,22 +42,16 @@ namespace UnityEngine.VFX
         }
 
         public bool HasFloat(string name) => Has<float>(name);
-        public bool HasInt(string name) => Has<int>(name);
-        public bool HasBool(string name) => Has<bool>(name);
         public bool HasVector2(string name) => Has<Vector2>(name);
         public bool HasVector3(string name) => Has<Vector3>(name);
         public bool HasVector4(string name) => Has<Vector4>(name);
         public bool HasTexture(string name) => Has<Texture>(name);
         public float GetFloat(string name) => Get<float>(name);
-        public int GetInt(string name) => Get<int>(name);
-        public bool GetBool(string name) => Get<bool>(name);
         public Vector2 GetVector2(string name) => Get<Vector2>(name);
         public Vector3 GetVector3(string name) => Get<Vector3>(name);
         public Vector4 GetVector4(string name) => Get<Vector4>(name);
         public Texture GetTexture(string name) => Get<Texture>(name);
         public void SetFloat(string name, float value) => Set(name, value);
-        public void SetInt(string name, int value) => Set(name, value);
-        public void SetBool(string name, bool value) => Set(name, value);
         public void SetVector2(string name, Vector2 value) => Set(name, value);
         public void SetVector3(string name, Vector3 value) => Set(name, value);
         public void SetVector4(string name, Vector4 value) => Set(name, value);
