@@ -11,8 +11,10 @@ public class TimelineScene
     public readonly PlayableDirector Director;
     public FrameLoop Loop;
 
+    /// <summary>A scene in play mode; edit-mode tests set Application.isPlaying off themselves.</summary>
     public TimelineScene()
     {
+        Application.isPlaying = true;
         Director = Host.AddComponent<PlayableDirector>();
         Director.playableAsset = Timeline;
     }
