@@ -82,8 +82,7 @@ public class ConstraintTrackTests
     {
         var (constraint, track) = Parent();
         track.ResetOnPlayableDestroy = false;
-        var player = scene.Host.AddComponent<TimelinePlayer>();
-        SceneLoader.Set(player, "playableDirector", scene.Director);
+        var player = scene.AddPlayer();
         player.ReflectionBasedResetOnStop = true;
         player.Loop = false;
         scene.Loop = new FrameLoop(holder, scene.Host);

@@ -27,8 +27,7 @@ public class TimelinePlayerTests
         var info = ((TransformAsset)clip.asset).Info;
         info.PositionMode = SetMode.Absolute;
         info.TargetPosition = new Vector3(4, 0, 0);
-        player = scene.Host.AddComponent<TimelinePlayer>();
-        SceneLoader.Set(player, "playableDirector", scene.Director);
+        player = scene.AddPlayer();
         player.Loop = false;
         scene.Loop = new FrameLoop(cube, scene.Host);
     }

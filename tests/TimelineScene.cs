@@ -1,4 +1,5 @@
 using System;
+using Solid.Timeline;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
@@ -42,6 +43,14 @@ public class TimelineScene
         Loop = new FrameLoop(objects.Length > 0 ? Append(objects, Host) : new[] { Host });
         Loop.Begin();
         Director.Play();
+    }
+
+    /// <summary>A TimelinePlayer beside the director, driving it.</summary>
+    public TimelinePlayer AddPlayer()
+    {
+        var player = Host.AddComponent<TimelinePlayer>();
+        SceneLoader.Set(player, "playableDirector", Director);
+        return player;
     }
 
     /// <summary>Shows the given time, as scrubbing the timeline does.</summary>

@@ -138,8 +138,7 @@ public class TweenTrackTests
     public void TimelinePlayerResetOnStopClearsThePropertyBlock()
     {
         FloatClip(FloatTrack(), 0, 2, 1, 1);
-        var player = scene.Host.AddComponent<TimelinePlayer>();
-        SceneLoader.Set(player, "playableDirector", scene.Director);
+        var player = scene.AddPlayer();
         player.ReflectionBasedResetOnStop = true;
         scene.Loop = new FrameLoop(holder, scene.Host);
         scene.Loop.Begin();

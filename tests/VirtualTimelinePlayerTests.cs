@@ -24,8 +24,7 @@ public class VirtualTimelinePlayerTests
             var marker = scene.Timeline.CreateTrack<SignalTrack>().CreateMarker<SignalEmitter>(length / 2);
             marker.asset = signal;
             marker.name = "middle of " + length;
-            var part = scene.Host.AddComponent<TimelinePlayer>();
-            SceneLoader.Set(part, "playableDirector", scene.Director);
+            var part = scene.AddPlayer();
             SceneLoader.Set(part, "chapterSignal", signal);
             part.Loop = false;
             parts.Add(part);
