@@ -76,9 +76,14 @@ public static class Program
         Print("after (play mode)");
         Console.WriteLine(new SetPlayMakerGameObject { variableName = "target" }.info.Replace("\n", " | "));
 
-        var check = new WebGLCheck { True = new FsmEvent("True"), False = new FsmEvent("False") };
-        fsm.Fsm.EnterAction(check);
-        Console.WriteLine($"WebGLCheck on {Application.platform} sent '{fsm.Fsm.SentEvents[^1].Name}', finished={check.Finished}");
+        var own = Application.platform;
+        foreach (var platform in new[] { RuntimePlatform.WebGLPlayer, own })
+        {
+            Application.platform = platform;
+            var check = new WebGLCheck { True = new FsmEvent("True"), False = new FsmEvent("False") };
+            fsm.Fsm.EnterAction(check);
+            Console.WriteLine($"WebGLCheck on {Application.platform} sent '{fsm.Fsm.SentEvents[^1].Name}', finished={check.Finished}");
+        }
         Application.isPlaying = false;
     }
 }

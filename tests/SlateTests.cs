@@ -64,11 +64,25 @@ public class SlateTests
     }
 
     [Fact]
-    public void WebGLCheckSendsFalseOffWebGLAndFinishes()
+    public void WebGLCheckSendsTrueOnWebGLElseFalseAndFinishes()
     {
         var check = new WebGLCheck { True = new FsmEvent("True"), False = new FsmEvent("False") };
         fsm.EnterAction(check);
         Assert.Same(check.False, Assert.Single(fsm.SentEvents));
         Assert.True(check.Finished);
+
+        var own = Application.platform;
+        Application.platform = RuntimePlatform.WebGLPlayer;
+        try
+        {
+            check = new WebGLCheck { True = new FsmEvent("True"), False = new FsmEvent("False") };
+            fsm.EnterAction(check);
+            Assert.Same(check.True, fsm.SentEvents[^1]);
+            Assert.True(check.Finished);
+        }
+        finally
+        {
+            Application.platform = own;
+        }
     }
 }

@@ -16,11 +16,17 @@ namespace UnityEngine
         /// <summary>True while the host plays; false is edit mode.</summary>
         public static bool isPlaying { get; set; }
 
-        /// <summary>The platform the host runs on.</summary>
-        public static RuntimePlatform platform =>
-            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer
-            : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer
-            : RuntimeInformation.IsOSPlatform(OSPlatform.Create("BROWSER")) ? RuntimePlatform.WebGLPlayer
-            : RuntimePlatform.LinuxPlayer;
+        private static RuntimePlatform? hostPlatform;
+
+        /// <summary>The platform the host runs on: worked out from this machine's OS until the host sets it.</summary>
+        public static RuntimePlatform platform
+        {
+            get => hostPlatform ??
+                (RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer
+                : RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer
+                : RuntimeInformation.IsOSPlatform(OSPlatform.Create("BROWSER")) ? RuntimePlatform.WebGLPlayer
+                : RuntimePlatform.LinuxPlayer);
+            set => hostPlatform = value;
+        }
     }
 }
