@@ -127,6 +127,20 @@ public class TransformTrackTests
     }
 
     [Fact]
+    public void CurvePassesOfWholeSecondsRestartEachSecondAndEndOnTheTarget()
+    {
+        var info = Clip(0, 4);
+        info.PositionMode = SetMode.Absolute;
+        info.TargetPosition = new Vector3(8, 0, 0);
+        info.PositionCurveIterationType = IterationType.ByTime;
+        info.PositionCurveIterationsValue = 1;
+        scene.At(1.25);
+        Near.Equal(new Vector3(2, 0, 0), cube.transform.position);
+        scene.At(4);
+        Near.Equal(new Vector3(8, 0, 0), cube.transform.position);
+    }
+
+    [Fact]
     public void EulerRotationAddsExtraTurnsInItsDirection()
     {
         var info = Clip();

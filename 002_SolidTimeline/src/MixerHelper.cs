@@ -222,8 +222,8 @@ namespace Solid.Timeline
             float patPercentage = percentage / stepsize;
             int patTimes = Mathf.FloorToInt(patPercentage);
             // On the last pass boundary p stays 1, so full progress ends on the curve's end rather
-            // than wrapping to 0.
-            if (patTimes != iterationValue)
+            // than wrapping to 0. ByTime has 1 / stepsize passes, not iterationValue.
+            if (patTimes != (iterationType == IterationType.ByNumber ? iterationValue : 1 / stepsize))
             {
                 p = patPercentage - patTimes;
                 if (iterationMode == IterationMode.PingPong)
