@@ -214,6 +214,18 @@ public class MaterialTrackTests
     }
 
     [Fact]
+    public void MultiRendererSkipsRenderersThatLackTheSlot()
+    {
+        var post = NewRenderer(Mat("P", 0.2f));
+        var sign = NewRenderer(Mat("S0", 0), Mat("S1", 0));
+        MultiClip(post, sign).Add(Info<RendererMaterialClipValueInfo>(ClipType.SetFloat, 0.9f, 1));
+        scene.Play(holder);
+        scene.RunTo(1.5);
+        Assert.Equal(0.9f, sign.sharedMaterials[1].GetFloat("_Glow"), 4);
+        Assert.Equal(0.2f, post.sharedMaterials[0].GetFloat("_Glow"));
+    }
+
+    [Fact]
     public void MultiRendererEntriesOfLaterSlotsStayOnTheirSlotWhenClipsMerge()
     {
         var renderer = NewRenderer(Mat("A", 0), Mat("B", 0));

@@ -117,14 +117,15 @@ namespace Solid.Timeline
                     for (int j = 0; j < materialTrackInfo.Renderers.Count; j++)
                     {
                         helper.InfoMaterials[i].Add(new List<List<RendererMaterialClipValueInfo>>());
-                        // One slot list per material of renderer j; info.Index is the slot index.
+                        // One slot list per material of renderer j; info.Index is the slot index,
+                        // and an entry whose slot renderer j lacks is kept off its lists.
                         foreach (Material material in cachedMaterials[j])
                         {
                             helper.InfoMaterials[i][j].Add(new List<RendererMaterialClipValueInfo>());
                         }
 
                         ScriptPlayable<RendererMaterialBehaviour> input = (ScriptPlayable<RendererMaterialBehaviour>)playable.GetInput(i);
-                        foreach (RendererMaterialClipValueInfo info in input.GetBehaviour().Infos)
+                        foreach (RendererMaterialClipValueInfo info in input.GetBehaviour().Infos.Where(info => info.Index < cachedMaterials[j].Count))
                         {
                             helper.InfoMaterials[i][j][info.Index].Add(info);
                         }
