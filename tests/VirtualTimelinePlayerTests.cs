@@ -48,6 +48,25 @@ public class VirtualTimelinePlayerTests
         Assert.Equal(PlayState.Playing, parts[1].GetComponent<PlayableDirector>().state);
         loop.Run(5f, 0.5f);
         Assert.Equal(15, player.CurrentTime, 1);
+        Assert.Equal(PlayState.Paused, parts[0].GetComponent<PlayableDirector>().state);
+        Assert.Equal(0, parts[0].CurrentTime);
+    }
+
+    [Fact]
+    public void SwitchingWithoutPlayHoldsTheNewPartAtItsTime()
+    {
+        player.SwitchToTimeline(1, false, 3);
+        loop.Run(1f, 0.5f);
+        Assert.Equal(13, player.CurrentTime, 6);
+        Assert.All(parts, p => Assert.Equal(PlayState.Paused, p.GetComponent<PlayableDirector>().state));
+    }
+
+    [Fact]
+    public void APausedJumpWithinThePartPlaysOnIntoTheNextPart()
+    {
+        player.JumpToTime(8);
+        loop.Run(3f, 0.5f);
+        Assert.Equal(11, player.CurrentTime, 1);
     }
 
     [Fact]
@@ -95,7 +114,11 @@ public class VirtualTimelinePlayerTests
     public void RewindGoesBackToTheFirstPart()
     {
         player.JumpToTime(25);
+        loop.Run(1f, 0.5f);
         player.Rewind();
+        Assert.Equal(0, player.CurrentTime, 6);
+        Assert.All(parts, p => Assert.Equal(PlayState.Paused, p.GetComponent<PlayableDirector>().state));
+        loop.Run(1f, 0.5f);
         Assert.Equal(0, player.CurrentTime, 6);
     }
 

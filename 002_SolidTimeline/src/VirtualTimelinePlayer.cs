@@ -81,12 +81,8 @@ namespace Solid.Timeline
 
         public void Rewind()
         {
-            // Only the current part is paused and reset before the index goes back to the first
-            // part. The first part is not moved to zero here.
-            TimelinePlayers[currentTimelineIndex].Pause();
-            TimelinePlayers[currentTimelineIndex].JumpToTime(0);
-            currentTimelineIndex = 0;
-            currentTimelineStartTime = 0;
+            // Leaves the chain paused at time 0 of the first part.
+            SwitchToTimeline(0, false, 0);
         }
 
         public void Stop()
@@ -96,9 +92,10 @@ namespace Solid.Timeline
 
         public void SwitchToTimeline(int index, bool isPlaying = true, double timeIndex = 0)
         {
-            Pause();
-            // Resets the part being left, so coming back to it later starts from its beginning.
+            // Resets the part being left, so coming back to it later starts from its beginning,
+            // and pauses it after the jump, which plays it.
             TimelinePlayers[currentTimelineIndex].JumpToTime(0);
+            Pause();
             // An index past the last part wraps to the first part, so advancing from the end loops
             // the chain.
             if(index < TimelinePlayers.Count)
@@ -116,6 +113,7 @@ namespace Solid.Timeline
                 currentTimelineIndex = 0;
             }
             TimelinePlayers[currentTimelineIndex].JumpToTime(timeIndex);
+            Pause();
             if (isPlaying == true)
             {
                 Play();
@@ -151,7 +149,9 @@ namespace Solid.Timeline
                     }
                     else
                     {
+                        // The part's jump plays it, so the chain plays on with it.
                         timelinePlayers[i].JumpToTime(time - currentTime);
+                        isPlaying = true;
                         return;
                     }
                 }
