@@ -75,6 +75,44 @@ public class ChapterPlaybackTests
     }
 
     [Fact]
+    public void TheSetSpeedHoldsAfterStartAndAfterStopAndPlay()
+    {
+        var mixer = new AudioMixer();
+        SceneLoader.Set(scene.Player, "timelineAudioMixerGroup", new AudioMixerGroup { audioMixer = mixer });
+        SceneLoader.Set(scene.Player, "speed", 2f);
+        Begin();
+        scene.Player.Play();
+        Frames(1);
+        Assert.Equal(2, scene.Director.time, 6);
+        Assert.True(mixer.GetFloat("TimelineVolume", out var volume));
+        Assert.Equal(-80, volume);
+        scene.Player.Speed = 1.5f;
+        scene.Player.Stop();
+        scene.Player.Play();
+        Frames(0.5f);
+        Assert.Equal(0.75, scene.Director.time, 6);
+    }
+
+    [Fact]
+    public void PlayFromStopAndActivateTakeTheChapterAtTheNewTime()
+    {
+        scene.TrackInfo.DefaultStartTimeType = TrackInfo.StartTimeTypes.Seconds;
+        scene.TrackInfo.DefaultStartTimeSeconds = 4.5;
+        scene.TrackInfo.DefaultStartOnActivate = true;
+        Begin();
+        scene.Player.JumpToChapter("A");
+        scene.Player.Stop();
+        scene.Player.Play();
+        Assert.Equal("C", scene.Current);
+        scene.Player.JumpToChapter("A");
+        scene.Player.Activate();
+        Assert.Equal("C", scene.Current);
+        Frames(0.25f);
+        Assert.Equal(4.75, scene.Director.time);
+        Assert.Empty(ends);
+    }
+
+    [Fact]
     public void NoWrapPlaysOnAndHoldAtEndPauses()
     {
         scene.Infos[0].WrapMode = ChapterInfo.WrapModes.NoWrap;
@@ -146,6 +184,30 @@ public class ChapterPlaybackTests
         Frames(1.25f);
         Assert.Equal(0, scene.Director.time);
         Assert.Equal(PlayState.Playing, scene.Director.state);
+    }
+
+    [Fact]
+    public void JumpsWhenFinishedLandOnTheNamedSignalMarker()
+    {
+        var markers = scene.Timeline.CreateTrack<SignalTrack>();
+        markers.CreateMarker<SignalEmitter>(0.5).name = "back";
+        markers.CreateMarker<SignalEmitter>(4.5).name = "on";
+        scene.Infos[0].WrapMode = ChapterInfo.WrapModes.JumpWhenFinished;
+        scene.Infos[0].JumpType = ChapterInfo.JumpTypes.JumpToSignalMarker;
+        scene.Infos[0].JumpWhenFinishedToSignalMarkerName = "on";
+        scene.Infos[2].WrapMode = ChapterInfo.WrapModes.LoopChapter;
+        scene.Infos[2].LoopType = ChapterInfo.LoopTypes.Count;
+        scene.Infos[2].LoopCount = 1;
+        scene.Infos[2].LoopWrapMode = ChapterInfo.LoopWrapModes.JumpWhenFinished;
+        scene.Infos[2].JumpType = ChapterInfo.JumpTypes.JumpToSignalMarker;
+        scene.Infos[2].JumpWhenFinishedToSignalMarkerName = "back";
+        Begin();
+        scene.Player.Play();
+        Frames(2.25f);
+        Assert.Equal(4.5, scene.Director.time);
+        Frames(1.75f);
+        Assert.Equal(0.5, scene.Director.time);
+        Assert.Equal(new[] { "A", "C" }, ends);
     }
 
     [Fact]

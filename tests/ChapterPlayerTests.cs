@@ -58,6 +58,28 @@ public class ChapterPlayerTests
     }
 
     [Fact]
+    public void MergedChaptersMovedOnTheBarTakeTheirMembersAlong()
+    {
+        var scene = new ChapterPlayerScene(3, 2, 4, 1);
+        scene.TrackInfo.SortByChapterSortingIndex = true;
+        scene.TrackInfo.MergeChaptersWithSameName = true;
+        var names = new[] { "Drive", "Specs", "Drive", "Specs" };
+        var sortIndexes = new[] { 1, 0, 3, 2 };
+        for (int i = 0; i < 4; i++)
+        {
+            scene.Infos[i].NameKey = names[i];
+            scene.Infos[i].SortIndex = sortIndexes[i];
+        }
+        scene.Begin();
+        var drive = Assert.IsType<TimelineChapterContainer>(scene.Player.GetChapters()[1]);
+        Assert.Equal(new[] { 3.0, 6 }, drive.RelativeUIInfos.Select(u => u.StartTime));
+        scene.Player.JumpToTime(7.5);
+        Assert.Equal((6.5, 7.5), (scene.Director.time, scene.Player.CurrentTime));
+        scene.Player.JumpToTime(9.5);
+        Assert.Equal((8.5, 9.5), (scene.Director.time, scene.Player.CurrentTime));
+    }
+
+    [Fact]
     public void AwakeSeeksTheDefaultStartTime()
     {
         var seconds = new ChapterPlayerScene(2, 3);
@@ -76,6 +98,13 @@ public class ChapterPlayerTests
         var none = new ChapterPlayerScene(2, 3).Begin();
         Assert.Equal(0, none.Director.time);
         Assert.Equal("A", none.Current);
+
+        var marker = new ChapterPlayerScene(2, 3);
+        marker.Timeline.CreateTrack<SignalTrack>().CreateMarker<SignalEmitter>(3.5).name = "go";
+        marker.TrackInfo.DefaultStartTimeType = TrackInfo.StartTimeTypes.SignalMarker;
+        marker.TrackInfo.DefaultStartTimeSignalMarkerName = "go";
+        marker.Begin();
+        Assert.Equal((3.5, "B"), (marker.Director.time, marker.Current));
     }
 
     [Fact]
@@ -100,6 +129,7 @@ public class ChapterPlayerTests
         Assert.Equal(("B", 3.0), (scene.Current, scene.Player.CurrentTime));
         Assert.Equal(4, jumps.Count);
         Assert.Equal(5, saves.Count);
+        Assert.Equal(3, saves[^1]);
 
         scene.Player.JumpToChapter("missing");
         scene.Player.JumpToChapter(7);

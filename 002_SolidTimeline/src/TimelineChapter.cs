@@ -60,7 +60,7 @@ namespace Solid.Timeline
                 case ChapterInfo.OffsetTypes.Percent:
                     return TimelineClip.start + TimelineClip.duration * ChapterInfo.TimeOffsetInPercent.x;
                 case ChapterInfo.OffsetTypes.SignalMarker:
-                    return GetSignalMarkerTime(ChapterInfo.StartTimeOffsetSignalMarkerName, TimelineClip.start);
+                    return GetSignalMarkerTime(TimelineClip.GetParentTrack().timelineAsset, ChapterInfo.StartTimeOffsetSignalMarkerName, TimelineClip.start);
                 default:
                     return TimelineClip.start;
             }
@@ -80,7 +80,7 @@ namespace Solid.Timeline
                 case ChapterInfo.OffsetTypes.Percent:
                     return TimelineClip.start + TimelineClip.duration * ChapterInfo.TimeOffsetInPercent.y;
                 case ChapterInfo.OffsetTypes.SignalMarker:
-                    return GetSignalMarkerTime(ChapterInfo.EndTimeOffsetSignalMarkerName, TimelineClip.end);
+                    return GetSignalMarkerTime(TimelineClip.GetParentTrack().timelineAsset, ChapterInfo.EndTimeOffsetSignalMarkerName, TimelineClip.end);
                 default:
                     return TimelineClip.end;
             }
@@ -94,9 +94,9 @@ namespace Solid.Timeline
         /// <summary>
         /// The time of the timeline's signal emitter with that name; none gives the fallback.
         /// </summary>
-        double GetSignalMarkerTime(string markerName, double fallback)
+        internal static double GetSignalMarkerTime(TimelineAsset timeline, string markerName, double fallback)
         {
-            var marker = TimelineClip.GetParentTrack().timelineAsset.GetOutputTracks()
+            var marker = timeline.GetOutputTracks()
                 .SelectMany(track => track.GetMarkers())
                 .OfType<SignalEmitter>()
                 .FirstOrDefault(emitter => emitter.name == markerName);

@@ -320,8 +320,10 @@ namespace Solid.Timeline
                     // Start times are laid out again from index 1, because merging changes both
                     // durations and order. The first entry keeps the start time it had before
                     // merging, and a chapter that follows an invisible one takes the same start.
+                    // A group's members move with it.
                     for (int i = 1; i < chaptersSortedByUI.Count; i++)
                     {
+                        double oldStartTime = chaptersSortedByUI[i].ChapterUIInfo.StartTime;
                         if (chaptersSortedByUI[i - 1].ChapterInfo.Invisible)
                         {
                             chaptersSortedByUI[i].ChapterUIInfo.StartTime = chaptersSortedByUI[i - 1].ChapterUIInfo.StartTime;
@@ -330,6 +332,7 @@ namespace Solid.Timeline
                         {
                             chaptersSortedByUI[i].ChapterUIInfo.StartTime = chaptersSortedByUI[i - 1].ChapterUIInfo.StartTime + chaptersSortedByUI[i - 1].ChapterUIInfo.Duration;
                         }
+                        (chaptersSortedByUI[i] as TimelineChapterContainer)?.RelativeUIInfos.ForEach(u => u.StartTime += chaptersSortedByUI[i].ChapterUIInfo.StartTime - oldStartTime);
                     }
                 }
 
@@ -459,9 +462,12 @@ namespace Solid.Timeline
             {
                 PlayableDirector.time = GetDefaultStartTime();
                 PlayableDirector.Evaluate();
+                this.CurrentChapter.Value = GetChapter(PlayableDirector.time);
             }
 
             PlayableDirector.Play();
+            // A stop or a rebuild leaves the root playable at the default speed.
+            UpdatePlayerSpeed();
             currentTimeForUI = CalcuateUITime(PlayableDirector.time);
             playState = State.Playing;
         }
@@ -519,6 +525,10 @@ namespace Solid.Timeline
             {
                 case TrackInfo.StartTimeTypes.Seconds:
                     startTime = trackInfo.DefaultStartTimeSeconds;
+                    break;
+
+                case TrackInfo.StartTimeTypes.SignalMarker:
+                    startTime = TimelineChapter.GetSignalMarkerTime(TimelineAsset, trackInfo.DefaultStartTimeSignalMarkerName, 0);
                     break;
 
                 case TrackInfo.StartTimeTypes.Chapter:
@@ -831,6 +841,11 @@ namespace Solid.Timeline
                                                     CurrentChapter.Value = null;
                                                     break;
 
+                                                case ChapterInfo.JumpTypes.JumpToSignalMarker:
+                                                    tempTime = TimelineChapter.GetSignalMarkerTime(TimelineAsset, CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToSignalMarkerName, tempTime);
+                                                    CurrentChapter.Value = null;
+                                                    break;
+
                                                 case ChapterInfo.JumpTypes.JumpToChapterName:
                                                     var chapters_2 = GetChaptersSortedByTimeline();
                                                     CurrentChapter.Value = chapters_2.Where(c => c.ChapterInfo.NameKey == CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterName).FirstOrDefault();
@@ -873,6 +888,11 @@ namespace Solid.Timeline
 
                                     case ChapterInfo.JumpTypes.JumpToTime:
                                         tempTime = CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToTime;
+                                        CurrentChapter.Value = null;
+                                        break;
+
+                                    case ChapterInfo.JumpTypes.JumpToSignalMarker:
+                                        tempTime = TimelineChapter.GetSignalMarkerTime(TimelineAsset, CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToSignalMarkerName, tempTime);
                                         CurrentChapter.Value = null;
                                         break;
 
@@ -1053,7 +1073,7 @@ namespace Solid.Timeline
                     // run.
                     if (trackInfo.SaveAndRestore && OnSave != null)
                     {
-                        OnSave(Id, currentTimeForUI);
+                        OnSave(Id, CalcuateUITime(timelineTime));
                     }
                 }
             }
@@ -1179,6 +1199,7 @@ namespace Solid.Timeline
             if (trackInfo.DefaultStartOnActivate)
             {
                 playableDirector.time = GetDefaultStartTime();
+                this.CurrentChapter.Value = GetChapter(playableDirector.time);
             }
             playableDirector.Evaluate();
 
