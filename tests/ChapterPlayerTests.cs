@@ -77,6 +77,8 @@ public class ChapterPlayerTests
         Assert.Equal((6.5, 7.5), (scene.Director.time, scene.Player.CurrentTime));
         scene.Player.JumpToTime(9.5);
         Assert.Equal((8.5, 9.5), (scene.Director.time, scene.Player.CurrentTime));
+        scene.Player.JumpToTime(10);
+        Assert.Equal(9, scene.Director.time);
     }
 
     [Fact]

@@ -104,9 +104,30 @@ public class MaterialTrackTests
         infos[0].PropertyName = "_Missing";
         infos.Add(Info<MaterialClipValueInfo>(ClipType.SetFloat, 3));
         infos[1].PropertyName = "";
+        ProjectClip(material, 3, 1);
+        ((ProjectMaterialAsset)projectTrack.GetClips().Last().asset).Infos = null;
         scene.At(1);
         Assert.False(material.HasProperty("_Missing"));
         Assert.Equal(1f, material.GetFloat("_Glow"));
+    }
+
+    [Fact]
+    public void ProjectMaterialTexturesGoBackToTheStartOutsideTheirClip()
+    {
+        var material = Mat("M", 1);
+        var original = new Texture2D(1, 1);
+        material.SetTexture("_Main", original);
+        ProjectClip(material, 0, 1).Add(Info<MaterialClipValueInfo>(ClipType.SetFloat, 2));
+        var later = ProjectClip(material, 2, 1);
+        var glow = Info<MaterialClipValueInfo>(ClipType.SetFloat, 4);
+        glow.OverrideEnd = true;
+        later.Add(glow);
+        later.Add(new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "_Main", ValueTexture = new Texture2D(1, 1) });
+        scene.At(1.5);
+        Assert.Same(original, material.GetTexture("_Main"));
+        scene.At(3.5);
+        Assert.Equal(4f, material.GetFloat("_Glow"), 4);
+        Assert.Same(original, material.GetTexture("_Main"));
     }
 
     // SingleRendererMaterialTrack
@@ -183,6 +204,8 @@ public class MaterialTrackTests
         Assert.Equal(new[] { "_Glow" }, infos[0].PossiblePropertyNames);
         Assert.Contains(ClipType.SetMaterial, infos[0].PossibleClipTypes);
         Assert.False(infos[1].IsIndexValid);
+        scene.At(1);
+        Assert.Equal(1f, renderer.sharedMaterials[0].GetFloat("_Glow"));
     }
 
     // MultiRendererMaterialTrack
@@ -240,6 +263,23 @@ public class MaterialTrackTests
         scene.At(3.5);
         Assert.Equal(2f, renderer.sharedMaterials[1].GetFloat("_Glow"), 4);
         Assert.Equal(0f, renderer.sharedMaterials[0].GetFloat("_Glow"));
+    }
+
+    [Fact]
+    public void MultiRendererColourAfterAClipComesFromTheLaterClipPastItsOtherEntries()
+    {
+        var renderer = NewRenderer(Mat("A", 0));
+        var helper = new MulitRendererMaterialMixerPropertyHelper();
+        helper.Initialize();
+        var trackInfo = holder.AddComponent<MaterialTrackInfo>();
+        trackInfo.Renderers = new List<Renderer> { renderer };
+        helper.ResetValues(trackInfo);
+        helper.StartValueManagerColor.AddValue(0, 0, "_Tint", Color.black);
+        var tint = new RendererMaterialClipValueInfo { Type = ClipType.SetColor, PropertyName = "_Tint", ValueColorNormal = Color.red };
+        var laterTint = new RendererMaterialClipValueInfo { Type = ClipType.SetColor, PropertyName = "_Tint", ValueColorNormal = Color.white, OverrideStart = true };
+        helper.InfoMaterials.Add(new List<List<List<RendererMaterialClipValueInfo>>> { new() { new() { tint } } });
+        helper.InfoMaterials.Add(new List<List<List<RendererMaterialClipValueInfo>>> { new() { new() { Info<RendererMaterialClipValueInfo>(ClipType.SetFloat, 5), laterTint } } });
+        Near.Equal(Color.white, helper.GetClipColorValue(0, 0, 0, "_Tint").After);
     }
 
     [Fact]

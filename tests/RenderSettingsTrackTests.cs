@@ -1,3 +1,4 @@
+using System.Linq;
 using Solid.Timeline;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -85,6 +86,16 @@ public class RenderSettingsTrackTests
         scene.Director.RebuildGraph();
         scene.At(3);
         Near.Equal(Color.white, sky.GetColor("_Tint"));
+        var later = TimelineScene.Clip<RenderSettingsMaterialAsset>(clip.GetParentTrack(), 4, 2);
+        later.easeInDuration = 1;
+        var exposure = ((RenderSettingsMaterialAsset)later.asset).Info;
+        exposure.PropertyType = RenderSettingsMaterialInfo.Type.Float;
+        exposure.PropertyName = "_Exposure";
+        exposure.Float = 3;
+        sky.SetFloat("_Exposure", 1);
+        scene.Director.RebuildGraph();
+        scene.At(4.5);
+        Assert.Equal(1.5f, sky.GetFloat("_Exposure"), 4);
     }
 
     private MaterialClipValueInfo SkyboxClip()
@@ -109,6 +120,22 @@ public class RenderSettingsTrackTests
     }
 
     [Fact]
+    public void SkyboxTexturesGoBackToTheStartOutsideTheirClip()
+    {
+        var original = new Texture2D(1, 1);
+        sky.SetTexture("_Main", original);
+        SkyboxClip();
+        var later = TimelineScene.Clip<ProjectMaterialAsset>(scene.Timeline.GetOutputTracks().Single(), 3, 1);
+        var exposure = new MaterialClipValueInfo { Type = ClipType.SetFloat, PropertyName = "_Exposure", ValueFloat = 4, OverrideEnd = true };
+        ((ProjectMaterialAsset)later.asset).Infos.AddRange(new[] { exposure, new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "_Main", ValueTexture = new Texture2D(1, 1) } });
+        scene.At(2.5);
+        Assert.Same(original, RenderSettings.skybox.GetTexture("_Main"));
+        scene.At(4.5);
+        Assert.Equal(4f, RenderSettings.skybox.GetFloat("_Exposure"));
+        Assert.Same(original, RenderSettings.skybox.GetTexture("_Main"));
+    }
+
+    [Fact]
     public void SkyboxStaysAfterASceneWasLoaded()
     {
         SkyboxClip();
@@ -124,6 +151,7 @@ public class RenderSettingsTrackTests
     {
         var info = SkyboxClip();
         info.PropertyName = "_Missing";
+        ((ProjectMaterialAsset)TimelineScene.Clip<ProjectMaterialAsset>(scene.Timeline.GetOutputTracks().Single(), 3, 1).asset).Infos = null;
         scene.At(1);
         Assert.False(RenderSettings.skybox.HasProperty("_Missing"));
         Application.isPlaying = false;

@@ -188,6 +188,22 @@ public class TransformTrackTests
     }
 
     [Fact]
+    public void ARelativeScaleFromItsOwnStartChainsIntoTheNextClip()
+    {
+        var first = Clip(0, 2);
+        first.ScaleMode = SetMode.Relative;
+        first.OverrideStartScale = true;
+        first.StartScale = new Vector3(2, 2, 2);
+        first.TargetScale = new Vector3(1, 1, 1);
+        first.OverrideEnd = true;
+        var second = Clip(3, 2);
+        second.ScaleMode = SetMode.Relative;
+        second.TargetScale = new Vector3(1, 1, 1);
+        scene.At(5);
+        Near.Equal(new Vector3(4, 4, 4), cube.transform.localScale);
+    }
+
+    [Fact]
     public void DestroyingTheGraphPutsTheTransformBackOnlyWithResetOn()
     {
         var info = Clip();

@@ -82,6 +82,14 @@ public class TweenTrackTests
         Near.Equal(new Color(0.375f, 0.125f, 0, 1), material.GetColor("_Tint"));
         scene.RunTo(1.5);
         Near.Equal(new Color(0.25f, 0.75f, 0, 1), material.GetColor("_Tint"));
+        var track = scene.Timeline.GetOutputTracks().Single();
+        var later = TimelineScene.Clip<MaterialColorTweenAsset>(track, 2, 2);
+        ((MaterialColorTweenAsset)later.asset).Infos.Add(new RendererColorTweenInfo { PropertyName = "_Tint", StartValue = new Color(0, 0, 1, 1), EndValue = new Color(0, 0, 1, 1) });
+        later.easeInDuration = 1;
+        ((MaterialColorTweenAsset)clip.asset).Infos[0].OverrideEnd = true;
+        scene.Director.RebuildGraph();
+        scene.At(2.5);
+        Near.Equal(new Color(0, 0.5f, 0.5f, 1), material.GetColor("_Tint"));
     }
 
     [Fact]
@@ -102,7 +110,7 @@ public class TweenTrackTests
         FloatClip(track, 0, 2, 1, 1).OverrideEnd = true;
         FloatClip(track, 1, 2, 3, 3);
         scene.At(1.5);
-        Assert.Equal(0.5f * 0.5f + 1.5f * 0.5f, Glow, 5);
+        Assert.Equal(0.5f * 0.5f + 3f * 0.5f, Glow, 5);
     }
 
     [Fact]

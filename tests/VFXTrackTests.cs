@@ -74,6 +74,24 @@ public class VFXTrackTests
     }
 
     [Fact]
+    public void VFXMaterialTrackTexturesGoBackToTheStartOutsideTheirClip()
+    {
+        var rate = Rate(2);
+        rate.OverrideEnd = true;
+        Clip<VFXMaterialTrack, VFXMaterialAsset>(0, 1).AddRange(new[] { new MaterialClipValueInfo { Type = ClipType.SetColor, PropertyName = "Tint" }, rate });
+        var laterRate = Rate(4);
+        laterRate.OverrideEnd = true;
+        Clip<VFXMaterialTrack, VFXMaterialAsset>(2, 1).AddRange(new[] { laterRate, new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "Main", ValueTexture = clipTexture } });
+        scene.At(2.5);
+        Assert.Same(clipTexture, effect.GetTexture("Main"));
+        scene.At(1.5);
+        Assert.Same(original, effect.GetTexture("Main"));
+        scene.At(3.5);
+        Assert.Equal(4f, effect.GetFloat("Rate"));
+        Assert.Same(original, effect.GetTexture("Main"));
+    }
+
+    [Fact]
     public void VFXMaterialTrackGathersTheExposedNamesOfEachTypeInEditMode()
     {
         var infos = Clip<VFXMaterialTrack, VFXMaterialAsset>(0, 2);
@@ -132,6 +150,17 @@ public class VFXTrackTests
         Assert.Same(clipTexture, effect.GetTexture("Main"));
         scene.At(1.5);
         Assert.Same(original, effect.GetTexture("Main"));
+    }
+
+    [Fact]
+    public void VFXMaterialTrack2ShowsTheEarlierClipsTextureBeforeAClip()
+    {
+        var kept = new Texture2D(1, 1);
+        Clip<VFXMaterialTrack2, VFXMaterialAsset2>(0, 1).Add(new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "Main", ValueTexture = kept, OverrideEnd = true });
+        Clip<VFXMaterialTrack2, VFXMaterialAsset2>(2, 1).Add(new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "Main", ValueTexture = clipTexture });
+        Clip<VFXMaterialTrack2, VFXMaterialAsset2>(4, 1).Add(new MaterialClipValueInfo { Type = ClipType.SetTexture, PropertyName = "Main", ValueTexture = new Texture2D(1, 1) });
+        scene.At(1.5);
+        Assert.Same(kept, effect.GetTexture("Main"));
     }
 
     private VFXAnimationInfo Animation(Solid.Timeline.Type type, double easeIn = 0)

@@ -14,8 +14,8 @@ namespace Solid.Timeline
 
         public override void ProcessFrame(Playable playable, FrameData info, object playerData)
         {
-            // Skips frames unless the binding is a Transform.
-            if ((playerData as Transform) == null)
+            // Skips frames unless the binding is an ObjectType.
+            if ((playerData as ObjectType) == null)
                 return;
 
 			inputCount = playable.GetInputCount();

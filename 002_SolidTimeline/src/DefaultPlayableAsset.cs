@@ -6,13 +6,21 @@ using UnityEngine.Timeline;
 namespace Solid.Timeline
 {
     /// <summary>
+    /// Non-generic base so tracks can constrain their clip assets without naming generic
+    /// arguments; the track hands each asset its clip.
+    /// </summary>
+    public abstract class DefaultPlayableAsset : PlayableAsset
+    {
+        internal TimelineClip Clip;
+    }
+
+    /// <summary>
     /// Base clip asset that creates its behaviour from a template and lets subclasses fill it.
     /// </summary>
-    public abstract class DefaultPlayableAsset<BehaviourType> : PlayableAsset
+    public abstract class DefaultPlayableAsset<BehaviourType> : DefaultPlayableAsset
         where BehaviourType : DefaultBehaviour, new()
     {
         public BehaviourType template;
-        internal TimelineClip Clip;
 
         protected abstract void FillBehaviour(BehaviourType behaviour);
 

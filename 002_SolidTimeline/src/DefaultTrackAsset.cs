@@ -37,7 +37,7 @@ namespace Solid.Timeline
 
     public abstract class DefaultTrackAsset<MixerBehaviour, AssetType> : DefaultTrackAsset<MixerBehaviour>
         where MixerBehaviour : DefaultMixerBehaviour, new()
-        where AssetType : DefaultTrackAsset<MixerBehaviour>
+        where AssetType : DefaultPlayableAsset
     {
         protected override void InitiateClip(TimelineClip clip)
         {
@@ -45,7 +45,7 @@ namespace Solid.Timeline
             var asset = clip.asset as AssetType;
             if (asset != null)
             {
-                asset.TimelineClip = clip;
+                asset.Clip = clip;
                 InitiateAsset(asset);
             }
         }
@@ -55,7 +55,7 @@ namespace Solid.Timeline
 
     public abstract class DefaultTrackAsset<MixerBehaviour, AssetType, ObjectType> : DefaultTrackAsset<MixerBehaviour, AssetType>
         where MixerBehaviour : DefaultMixerBehaviour, new()
-        where AssetType : DefaultTrackAsset<MixerBehaviour, AssetType>
+        where AssetType : DefaultPlayableAsset
         where ObjectType : Component
     {
         public override void GatherProperties(PlayableDirector director, IPropertyCollector driver)

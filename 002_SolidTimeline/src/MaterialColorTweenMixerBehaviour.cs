@@ -102,7 +102,7 @@ namespace Solid.Timeline
 					else
 					{
 						// Later inputs blend over earlier ones by their own weight.
-						values[tweenInfo.PropertyName] = Color.Lerp(values[tweenInfo.PropertyName], finalValue, weight);
+						values[tweenInfo.PropertyName] = Color.Lerp(values[tweenInfo.PropertyName], endValue, weight);
 					}
 				}
 			}

@@ -278,7 +278,7 @@ public class MaterialMixerPropertyHelper
                 else
                 {
                     newInfo.ValueColorNormal = info.ValueColorNormal;
-                    newInfo.ValueColorHDR = info.ValueColorNormal;
+                    newInfo.ValueColorHDR = info.ValueColorHDR;
                 }
                 break;
             case MaterialClipValueInfo.ClipType.SetVector4:

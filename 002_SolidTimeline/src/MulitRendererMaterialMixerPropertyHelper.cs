@@ -526,23 +526,23 @@ namespace Solid.Timeline
                                     }
                                 }
                             }
-                        }
-                        else
-                        {
-                            if (!clipInfoValues.IsInClipSet)
+                            else
                             {
-                                if (!clipInfoValues.IsBeforeSet)
-                                {
-                                    clipInfoValues.Before = startValue;
-                                }
                                 if (!clipInfoValues.IsInClipSet)
                                 {
-                                    clipInfoValues.InClip = startValue;
+                                    if (!clipInfoValues.IsBeforeSet)
+                                    {
+                                        clipInfoValues.Before = startValue;
+                                    }
+                                    if (!clipInfoValues.IsInClipSet)
+                                    {
+                                        clipInfoValues.InClip = startValue;
+                                    }
                                 }
-                            }
-                            if (!clipInfoValues.IsAfterSet)
-                            {
-                                clipInfoValues.After = startValue;
+                                if (!clipInfoValues.IsAfterSet)
+                                {
+                                    clipInfoValues.After = startValue;
+                                }
                             }
                         }
                     }
@@ -1209,8 +1209,8 @@ namespace Solid.Timeline
                     foreach (var info in InfoMaterials[clipToSearchIndex][rendererIndex][materialIndex])
                     {
                         // Only matching entries with OverrideStart count. There is no fallback
-                        // branch, so unrelated entries do not stop the search as they do for
-                        // colours, floats and vectors.
+                        // branch, so a matching entry without it does not stop the search as it
+                        // does for colours, floats and vectors.
                         if (info.Type == MaterialClipValueInfo.ClipType.SetTexture && materialIndex == info.Index && info.PropertyName == propertyName && info.OverrideStart)
                         {
                             if (!clipInfoValues.IsInClipSet)

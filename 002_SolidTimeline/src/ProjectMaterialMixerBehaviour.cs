@@ -47,8 +47,8 @@ namespace Solid.Timeline
         }
 
         /// <summary>
-        /// Runs on destroy when reset is enabled; null start textures are skipped so a property
-        /// with no texture is left as is.
+        /// Runs on destroy when reset is enabled; a null start texture empties the property
+        /// again.
         /// </summary>
         protected override void ResetValues()
         {
@@ -72,10 +72,7 @@ namespace Solid.Timeline
 
                 foreach (KeyValuePair<string, Texture> entry in startValuesTexture)
                 {
-                    if (entry.Value != null)
-                    {
-                        material.SetTexture(entry.Key, entry.Value);
-                    }
+                    material.SetTexture(entry.Key, entry.Value);
                 }
             }
         }
@@ -110,6 +107,11 @@ namespace Solid.Timeline
                 {
                     var input = (ScriptPlayable<ProjectMaterialBehaviour>)playable.GetInput(i);
                     var newInput = input.GetBehaviour();
+                    // A clip without Infos adds no start values, as ProcessFrame skips it.
+                    if (newInput.Infos == null)
+                    {
+                        continue;
+                    }
 
                     foreach (var info in newInput.Infos)
                     {
@@ -237,6 +239,9 @@ namespace Solid.Timeline
                     
                     foreach (var valueInfo in behaviour.Infos)
                     {
+                        // Re-read for each entry, because an override on an earlier entry may
+                        // have set it to 1.
+                        inputWeight = playable.GetInputWeight(i);
                         if (material.HasProperty(valueInfo.PropertyName))
                         {
                             switch (valueInfo.Type)
@@ -415,12 +420,10 @@ namespace Solid.Timeline
                                                 }
                                                 else
                                                 {
-                                                    // Looks up the previous clip's entry by position, so
-                                                    // both clips must list matching properties in the
-                                                    // same order and the previous list must be at least
-                                                    // this long.
-                                                    int index = behaviour.Infos.IndexOf(valueInfo);
-                                                    if (previousInput == null || previousInput.Infos[index].OverrideEnd == false)
+                                                    // Looks up the previous clip's entry for the same
+                                                    // texture property by name.
+                                                    var previousInfo = previousInput?.Infos.Find(x => x.Type == valueInfo.Type && x.PropertyName == valueInfo.PropertyName);
+                                                    if (previousInfo == null || previousInfo.OverrideEnd == false)
                                                     {
                                                         doNothing = true;
                                                     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
 
@@ -7,10 +8,9 @@ namespace Solid.Timeline
     {
         private MaterialPropertyBlock block;
 
-        //Start values
-        bool valuesSet = false;
-        float floatValue = new float();
-        Color colorValue = new Color();
+        //Start values, per property
+        Dictionary<string, float> floatValues = new Dictionary<string, float>();
+        Dictionary<string, Color> colorValues = new Dictionary<string, Color>();
 
         // NOTE: This function is called at runtime and edit time.  Keep that in mind when setting the values of properties.
         public override void ProcessFrame(Playable playable, FrameData info, object playerData)
@@ -35,16 +35,15 @@ namespace Solid.Timeline
 
                     if(input.Info.PropertyType == RenderSettingsMaterialInfo.Type.Color)
                     {
-                        // Read once from RenderSettings.skybox. The edits go to the skybox
-                        // material itself, so values changed in the editor can remain on the
-                        // material.
-                        if (!valuesSet)
+                        // Read once per property from RenderSettings.skybox. The edits go to the
+                        // skybox material itself, so values changed in the editor can remain on
+                        // the material.
+                        if (!colorValues.ContainsKey(input.Info.PropertyName))
                         {
-                            colorValue = RenderSettings.skybox.GetColor(input.Info.PropertyName);
-                            valuesSet = true;
+                            colorValues[input.Info.PropertyName] = RenderSettings.skybox.GetColor(input.Info.PropertyName);
                         }
 
-                        Color targetColor = CalculateColor(i, input.Info.Color, colorValue, input, time, inputWeight);
+                        Color targetColor = CalculateColor(i, input.Info.Color, colorValues[input.Info.PropertyName], input, time, inputWeight);
                         // Input 0 sets the value directly, and later inputs lerp from the current
                         // material value, so clip order decides the result.
                         if(i == 0)
@@ -59,13 +58,12 @@ namespace Solid.Timeline
                     }
                     else
                     {
-                        if (!valuesSet)
+                        if (!floatValues.ContainsKey(input.Info.PropertyName))
                         {
-                            floatValue = RenderSettings.skybox.GetFloat(input.Info.PropertyName);
-                            valuesSet = true;
+                            floatValues[input.Info.PropertyName] = RenderSettings.skybox.GetFloat(input.Info.PropertyName);
                         }
 
-                        float targetFloat = CalculateFloat(i, input.Info.Float, floatValue, input, time, inputWeight);
+                        float targetFloat = CalculateFloat(i, input.Info.Float, floatValues[input.Info.PropertyName], input, time, inputWeight);
                         if (i == 0)
                         {
                             RenderSettings.skybox.SetFloat(input.Info.PropertyName, targetFloat);

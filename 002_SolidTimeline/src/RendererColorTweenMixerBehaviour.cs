@@ -46,8 +46,8 @@ namespace Solid.Timeline
                 RendererColorTweenBehaviour input = inputPlayable.GetBehaviour();
 
                 // Clips with no infos, or a material index outside the renderer's shared
-                // materials, are skipped.
-                if (input.Infos != null && output.sharedMaterials.Length != 0 && input.MaterialIndex < output.sharedMaterials.Length)
+                // materials or on an empty slot, are skipped.
+                if (input.Infos != null && output.sharedMaterials.Length != 0 && input.MaterialIndex < output.sharedMaterials.Length && output.sharedMaterials[input.MaterialIndex] != null)
                 {
                     Material material = output.sharedMaterials[input.MaterialIndex];
                     var clipDuration = input.Duration;
@@ -115,7 +115,7 @@ namespace Solid.Timeline
                             {
                                 // A property set by an earlier clip is blended toward this clip by
                                 // its weight, so later clips win.
-                                intermediateColors[info.PropertyName] = Color.Lerp(intermediateColors[info.PropertyName], intermediateColor, weight);
+                                intermediateColors[info.PropertyName] = Color.Lerp(intermediateColors[info.PropertyName], targetColor, weight);
                             }
                         }
                     }

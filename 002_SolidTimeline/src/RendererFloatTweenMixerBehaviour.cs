@@ -48,8 +48,8 @@ namespace Solid.Timeline
                 RendererFloatTweenBehaviour input = inputPlayable.GetBehaviour();
 
                 // Clips with no infos, or a material index outside the renderer's shared
-                // materials, are skipped.
-                if (input.Infos != null && output.sharedMaterials.Length != 0 && input.MaterialIndex < output.sharedMaterials.Length)
+                // materials or on an empty slot, are skipped.
+                if (input.Infos != null && output.sharedMaterials.Length != 0 && input.MaterialIndex < output.sharedMaterials.Length && output.sharedMaterials[input.MaterialIndex] != null)
                 {
                     Material material = output.sharedMaterials[input.MaterialIndex];
                     var clipDuration = input.Duration;
@@ -114,9 +114,10 @@ namespace Solid.Timeline
                             else
                             {
                                 // Later clips blend over earlier ones by their weight. For
-                                // example, weight 0.25 moves 25% from the earlier value.
+                                // example, weight 0.25 moves 25% from the earlier value to this
+                                // clip's value.
                                 intermediateValues[info.PropertyName] =
-                                    Mathf.Lerp(intermediateValues[info.PropertyName], intermediateValue, inputWeight);
+                                    Mathf.Lerp(intermediateValues[info.PropertyName], targetValue, inputWeight);
                             }
                         }
                     }

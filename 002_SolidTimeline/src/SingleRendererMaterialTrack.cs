@@ -105,10 +105,10 @@ namespace Solid.Timeline
 
                     RendererMaterialBehaviour input = inputPlayable.GetBehaviour();
 
-                    foreach (RendererMaterialClipValueInfo info in input.Infos)
+                    // info.Index is the slot index; an info whose slot the renderer lacks is kept
+                    // off the lists.
+                    foreach (RendererMaterialClipValueInfo info in input.Infos.Where(info => info.Index < cachedMaterials.Count))
                     {
-                        // info.Index is used as a slot index without a range check here. It must
-                        // be below the slot count the renderer had when it was cached.
                         helper.InfoMaterials[i][info.Index].Add(info);
                     }
                 }
@@ -711,8 +711,8 @@ namespace Solid.Timeline
         };
 
         /// <summary>
-        /// One flag for the whole track. After GatherProperties it reflects the last info that had
-        /// a valid index.
+        /// One flag for the whole track. After GatherProperties it tells whether any info with a
+        /// valid index found no material.
         /// </summary>
         bool materialIMissing = false;
 
@@ -722,6 +722,7 @@ namespace Solid.Timeline
             if (renderer == null)
                 return;
 
+            materialIMissing = false;
             foreach (TimelineClip clip in GetClips().ToArray())
             {
                 RendererMaterialAsset meshRendererAsset = clip.asset as RendererMaterialAsset;
@@ -749,8 +750,6 @@ namespace Solid.Timeline
                                 {
                                     item.PropertyNameIsValid = material.HasProperty(item.PropertyName);
                                 }
-
-                                materialIMissing = false;
                             }
                             else
                             {

@@ -65,11 +65,13 @@ namespace Solid.Timeline
         private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
         {
             // After a scene load the held material no longer belongs to the new scene, so dropping
-            // it stops OnPlayableDestroy from assigning it back.
-            if (cachedSkybox != null)
+            // it stops OnPlayableDestroy from assigning it back. An additive load keeps the active
+            // scene and its skybox. The new skybox's start values are read on the next frame.
+            if (cachedSkybox != null && arg1 == LoadSceneMode.Single)
             {
                 // Skybox already destroyed
                 cachedSkybox = null;
+                startValuesCached = false;
             }
         }
 
@@ -103,7 +105,8 @@ namespace Solid.Timeline
         }
 
         /// <summary>
-        /// Runs only once, on the first frame with a skybox. The start value of each property is
+        /// Runs once, on the first frame with a skybox, and again after a scene load replaced it,
+        /// adding the properties not yet held. The start value of each property is
         /// taken from the first clip naming it; later duplicates are skipped. Properties the skybox
         /// lacks are never cached, and the lookups in ProcessFrame depend on that.
         /// </summary>
@@ -119,6 +122,11 @@ namespace Solid.Timeline
                 for (int i = 0; i < inputCount; i++)
                 {
                     ScriptPlayable<ProjectMaterialBehaviour> inputPlayable = (ScriptPlayable<ProjectMaterialBehaviour>)playable.GetInput(i);
+                    // A clip without Infos adds no start values, as ProcessFrame skips it.
+                    if (inputPlayable.GetBehaviour().Infos == null)
+                    {
+                        continue;
+                    }
                     foreach (var info in inputPlayable.GetBehaviour().Infos)
                     {
                         if (cachedMat.HasProperty(info.PropertyName))
@@ -242,6 +250,9 @@ namespace Solid.Timeline
 
                     foreach (MaterialClipValueInfo item in input.Infos)
                     {
+                        // Re-read for each entry, because an override on an earlier entry may
+                        // have set it to 1.
+                        inputWeight = playable.GetInputWeight(i);
                         if (RenderSettings.skybox.HasProperty(item.PropertyName))
                         {
                             switch (item.Type)
@@ -417,7 +428,7 @@ namespace Solid.Timeline
                                                 {
                                                     inputWeight = 1.0f;
                                                 }
-                                                else if (previousInput != null && previousInput.Infos[input.Infos.IndexOf(item)].OverrideEnd)
+                                                else if (previousInput?.Infos.Find(x => x.Type == item.Type && x.PropertyName == item.PropertyName)?.OverrideEnd == true)
                                                 {
                                                     // nothing to do
                                                 }

@@ -347,7 +347,9 @@ namespace Solid.Timeline
                 {
                     foreach (var p in properties)
                     {
-                        if (p.CanWrite && p.CanRead)
+                        // The instancing getters would give the object its own copies of the
+                        // shared material or mesh; the shared properties are captured instead.
+                        if (p.CanWrite && p.CanRead && p.Name != "material" && p.Name != "materials" && p.Name != "mesh")
                         {
                             var valueInfo = new ValueInfo();
                             valueInfo.Property = p;

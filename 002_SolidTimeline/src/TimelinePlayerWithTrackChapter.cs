@@ -1008,7 +1008,8 @@ namespace Solid.Timeline
 
         /// <summary>
         /// The inverse of CalcuateUITime, using the list in UI order. A time at or beyond the end
-        /// of the last entry clamps to the end of its clip. A time in no range returns 0.
+        /// of the last entry clamps to the end of its clip, or of its group's last member clip. A
+        /// time in no range returns 0.
         /// </summary>
         double CalculateTimelineTime(double uiTime)
         {
@@ -1039,7 +1040,8 @@ namespace Solid.Timeline
                 }
                 if (i + 1 == chapters.Count && chapters[i].ChapterUIInfo.EndTime <= uiTime)
                 {
-                    timelineTime = chapters[i].TimelineClip.end;
+                    // A group ends with its last member's clip.
+                    timelineTime = chapters[i] is TimelineChapterContainer group ? group.Chapters[group.Chapters.Count - 1].TimelineClip.end : chapters[i].TimelineClip.end;
                 }
             }
             return timelineTime;

@@ -175,7 +175,7 @@ namespace Solid.Timeline
                         if (input.Info.OverrideStartScale)
                         {
                             input.TransformTargetInfo.Scale = input.Info.AnimateScaleForAxis.GetFiltered(StartInfo.Scale,
-                                StartInfo.Scale + input.Info.TransformScale(transform, input.Info.TargetScale));
+                                input.Info.GetStartScale(transform) + input.Info.TransformScale(transform, input.Info.TargetScale));
                         }
                         else
                         {

@@ -151,7 +151,7 @@ namespace Solid.Timeline
                                         // Later inputs blend over earlier ones by their own
                                         // weight; with weight 1 the later input replaces the
                                         // earlier result.
-                                        dictionary[name] = Color.Lerp(dictionary[name], currentSum, inputWeight);
+                                        dictionary[name] = Color.Lerp(dictionary[name], processedValue, inputWeight);
                                     }
                                 }
                             }
@@ -198,7 +198,7 @@ namespace Solid.Timeline
                                     }
                                     else
                                     {
-                                        dictionaryFloat[name] = Mathf.Lerp(dictionaryFloat[name], currentSum, inputWeight);
+                                        dictionaryFloat[name] = Mathf.Lerp(dictionaryFloat[name], processedValue, inputWeight);
                                     }
                                 }
                             }

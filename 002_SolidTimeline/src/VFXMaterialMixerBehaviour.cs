@@ -54,7 +54,7 @@ namespace Solid.Timeline {
 
     /// <summary>
     /// Writes the captured values back. Colours are stored and written as Vector4, in the same way
-    /// ProcessFrame reads them. A null captured texture is skipped rather than written.
+    /// ProcessFrame reads them. A null captured texture is written too, emptying the slot again.
     /// </summary>
     protected override void ResetValues() {
       if (visualEffect != null) {
@@ -74,9 +74,7 @@ namespace Solid.Timeline {
           visualEffect.SetVector4(kvp.Key, kvp.Value);
         }
         foreach (KeyValuePair<string, Texture> kvp in startValuesTexture) {
-          if (kvp.Value != null) {
-            visualEffect.SetTexture(kvp.Key, kvp.Value);
-          }
+          visualEffect.SetTexture(kvp.Key, kvp.Value);
         }
       }
     }
@@ -142,6 +140,8 @@ namespace Solid.Timeline {
           // A property that appears in several clips, or twice in one clip, is lerped again toward
           // the later value by that input's weight.
           foreach (MaterialClipValueInfo info in input.Infos) {
+            // Re-read for each info, because an override on an earlier info may have set it to 1.
+            inputWeight = playable.GetInputWeight(i);
             switch (info.Type) {
               // SetMaterial has no effect on a VisualEffect. It falls through to break either way.
               case MaterialClipValueInfo.ClipType.SetMaterial: {
@@ -166,8 +166,7 @@ namespace Solid.Timeline {
                     }
                     float start = startValuesFloat[info.PropertyName];
 
-                    // This change to inputWeight persists for the rest of this input's infos, not
-                    // just this property.
+                    // This change to inputWeight holds for this property only.
                     if (state == MixerHelper.TimelineRelativeToClipState.Befor && info.OverrideStart) {
                       start = end;
                       inputWeight = 1;
@@ -337,11 +336,10 @@ namespace Solid.Timeline {
                             if (info.OverrideStart) {
                               inputWeight = 1;
                             } else {
-                              // Infos are matched across clips by position. The previous clip's
-                              // info at the same index decides whether its end override keeps the
-                              // texture in place.
-                              int infoIndex = input.Infos.IndexOf(info);
-                              if (previousInput == null || infoIndex >= previousInput.Infos.Count || !previousInput.Infos[infoIndex].OverrideEnd) {
+                              // The previous clip's info for the same texture property decides
+                              // whether its end override keeps the texture in place.
+                              var previousInfo = previousInput?.Infos.Find(x => x.Type == info.Type && x.PropertyName == info.PropertyName);
+                              if (previousInfo == null || !previousInfo.OverrideEnd) {
                                 setDefaultAgain = true;
                               }
                             }

@@ -246,9 +246,7 @@ namespace Solid.Timeline {
                         newInfo.ValueColorHDR = info.ColorEndHDR;
                     } else {
                         newInfo.ValueColorNormal = info.ValueColorNormal;
-                        // In the non-animated branch ValueColorHDR is taken from ValueColorNormal,
-                        // not from the source's ValueColorHDR.
-                        newInfo.ValueColorHDR = info.ValueColorNormal;
+                        newInfo.ValueColorHDR = info.ValueColorHDR;
                     }
                     break;
                 case MaterialClipValueInfo.ClipType.SetVector4:
@@ -1270,19 +1268,18 @@ namespace Solid.Timeline {
 
                             } else {
 
-                                // Unlike the other types, a later texture clip without
-                                // OverrideStart fills Before even when this clip already has its
-                                // own InClip.
-                                if(!newValue.IsBeforeSet) {
-                                    newValue.Before = startValue;
-                                }
+                                // As for the other types, a later texture clip without
+                                // OverrideStart fills Before only when this clip has no InClip.
                                 if(!newValue.IsInClipSet) {
+                                    if(!newValue.IsBeforeSet) {
+                                        newValue.Before = startValue;
+                                    }
                                     if(!newValue.IsInClipSet) {
                                         newValue.InClip = startValue;
                                     }
-                                    if(!newValue.IsAfterSet) {
-                                        newValue.After = startValue;
-                                    }
+                                }
+                                if(!newValue.IsAfterSet) {
+                                    newValue.After = startValue;
                                 }
                             }
 
