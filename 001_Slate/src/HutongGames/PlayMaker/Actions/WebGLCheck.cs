@@ -1,16 +1,14 @@
 using UnityEngine;
-using HutongGames.PlayMaker;
-using HutongGames.PlayMaker.Actions;
 
 namespace HutongGames.PlayMaker.Actions
 {
-    [ActionCategoryAttribute((ActionCategory)42)]
-    [TooltipAttribute("Checks if WebGL is the active platform")]
+    [ActionCategory((ActionCategory)42)]
+    [Tooltip("Checks if WebGL is the active platform")]
     public class WebGLCheck : FsmStateAction
     {
-        [TooltipAttribute("Event send when platform is WebGL")]
+        [Tooltip("Event send when platform is WebGL")]
         public FsmEvent True;
-        [TooltipAttribute("Event send when platform is NOT WebGL")]
+        [Tooltip("Event send when platform is NOT WebGL")]
         public FsmEvent False;
         public override void OnEnter()
         {
