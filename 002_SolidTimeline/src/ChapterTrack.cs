@@ -17,8 +17,8 @@ namespace Solid.Timeline
 		[SerializeField]
 		private Color ClipColor = new Color (0.1176471f, 0.1176471f, 0.1176471f);
 
-		private TrackInfo bindedTrack;
-		public TrackInfo TrackInfo { get => bindedTrack; set => bindedTrack = value; }
+		private TrackInfo trackInfo;
+		public TrackInfo TrackInfo { get => trackInfo; set => trackInfo = value; }
 
 		public override Playable CreateTrackMixer (PlayableGraph graph, GameObject go, int inputCount)
 		{

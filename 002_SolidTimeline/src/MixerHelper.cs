@@ -276,16 +276,16 @@ namespace Solid.Timeline
         /// <summary>
         /// Any mode other than Local or Global leaves the transform unchanged.
         /// </summary>
-        public static void SetPosition(Transform transform, Vector3 newPostion, SetUniverseMode mode)
+        public static void SetPosition(Transform transform, Vector3 newPosition, SetUniverseMode mode)
         {
             if (mode == SetUniverseMode.Local)
             {
-                transform.localPosition = newPostion;
+                transform.localPosition = newPosition;
                 return;
             }
             if (mode == SetUniverseMode.Global)
             {
-                transform.position = newPostion;
+                transform.position = newPosition;
                 return;
             }
         }

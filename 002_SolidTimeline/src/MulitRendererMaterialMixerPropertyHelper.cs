@@ -73,21 +73,21 @@ namespace Solid.Timeline
         {
             // Each start-value manager is sized to the widest material array, so every renderer's
             // slots fit. For example, renderers with 2 and 3 shared materials give a size of 3.
-            int maxMaterialChache = 0;
+            int maxMaterialCount = 0;
             for (int i = 0; i < materialTrackInfo.Renderers.Count; i++)
             {
-                if (materialTrackInfo.Renderers[i].sharedMaterials.Length > maxMaterialChache)
+                if (materialTrackInfo.Renderers[i].sharedMaterials.Length > maxMaterialCount)
                 {
-                    maxMaterialChache = materialTrackInfo.Renderers[i].sharedMaterials.Length;
+                    maxMaterialCount = materialTrackInfo.Renderers[i].sharedMaterials.Length;
                 }
             }
             // The managers are replaced outright, so any start values recorded earlier are lost.
             // Re-add them after this call.
-            StartValueManagerFloat = new RendererValueManager<float>(materialTrackInfo.Renderers.Count, maxMaterialChache);
-            StartValueManagerVector4 = new RendererValueManager<Vector4>(materialTrackInfo.Renderers.Count, maxMaterialChache);
-            StartValueManagerColor = new RendererValueManager<Color>(materialTrackInfo.Renderers.Count, maxMaterialChache);
-            StartValueManagerTexture = new RendererValueManager<Texture>(materialTrackInfo.Renderers.Count, maxMaterialChache);
-            StartValueManagerMaterial = new RendererValueManager<Material>(materialTrackInfo.Renderers.Count, maxMaterialChache);
+            StartValueManagerFloat = new RendererValueManager<float>(materialTrackInfo.Renderers.Count, maxMaterialCount);
+            StartValueManagerVector4 = new RendererValueManager<Vector4>(materialTrackInfo.Renderers.Count, maxMaterialCount);
+            StartValueManagerColor = new RendererValueManager<Color>(materialTrackInfo.Renderers.Count, maxMaterialCount);
+            StartValueManagerTexture = new RendererValueManager<Texture>(materialTrackInfo.Renderers.Count, maxMaterialCount);
+            StartValueManagerMaterial = new RendererValueManager<Material>(materialTrackInfo.Renderers.Count, maxMaterialCount);
             for (int i = 0; i < materialTrackInfo.Renderers.Count; i++)
             {
                 var renderer = materialTrackInfo.Renderers[i];

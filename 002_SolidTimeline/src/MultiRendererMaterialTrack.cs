@@ -55,7 +55,7 @@ namespace Solid.Timeline
                 MaterialClipValueInfo.ClipType.SetMaterial
             };
 
-        private bool materialIMissing;
+        private bool materialIsMissing;
 
         /// <summary>
         /// Clip timing is copied onto each asset before the mixer is built, because the behaviours
@@ -146,7 +146,7 @@ namespace Solid.Timeline
                                 else
                                 {
                                     // Set but not read by anything shown in this file.
-                                    materialIMissing = true;
+                                    materialIsMissing = true;
                                     Debug.LogError("Missing material on Gameobject: " + renderer.gameObject.name);
                                 }
                             }

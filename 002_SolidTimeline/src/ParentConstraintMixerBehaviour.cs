@@ -167,16 +167,16 @@ namespace Solid.Timeline
                 foreach (var sourceInfo in sourceWeights.Values)
                 {
                     // Sources that this clip does not list move toward DefaultSourceWeight.
-                    float targetWeigth = input.Info.DefaultSourceWeight;
+                    float sourceTargetWeight = input.Info.DefaultSourceWeight;
                     foreach (var inputSource in input.Info.Sources)
                     {
                         if (inputSource.SourceTransform == sourceInfo.SourceTransform)
                         {
-                            targetWeigth = inputSource.TargetWeight;
+                            sourceTargetWeight = inputSource.TargetWeight;
                         }
                     }
 
-                    sourceInfo.TargetWeight = Mathf.Lerp(sourceInfo.TargetWeight, targetWeigth, inputWeight);
+                    sourceInfo.TargetWeight = Mathf.Lerp(sourceInfo.TargetWeight, sourceTargetWeight, inputWeight);
                 }
             }
 

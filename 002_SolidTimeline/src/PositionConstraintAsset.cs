@@ -270,17 +270,17 @@ namespace Solid.Timeline
                 foreach (var source in sourceWeights.Values)
                 {
                     // Sources missing from the clip's list head toward DefaultSourceWeight.
-                    var targetWeight = input.Info.DefaultSourceWeight;
+                    var sourceTargetWeight = input.Info.DefaultSourceWeight;
 
                     foreach (var sourceInfo in input.Info.Sources)
                     {
                         if (sourceInfo.SourceTransform == source.SourceTransform)
                         {
-                            targetWeight = sourceInfo.TargetWeight;
+                            sourceTargetWeight = sourceInfo.TargetWeight;
                         }
                     }
 
-                    source.TargetWeight = Mathf.Lerp(source.TargetWeight, targetWeight, clipWeight);
+                    source.TargetWeight = Mathf.Lerp(source.TargetWeight, sourceTargetWeight, clipWeight);
                 }
             }
 

@@ -714,7 +714,7 @@ namespace Solid.Timeline
         /// One flag for the whole track. After GatherProperties it tells whether any info with a
         /// valid index found no material.
         /// </summary>
-        bool materialIMissing = false;
+        bool materialIsMissing = false;
 
         public override void GatherProperties(PlayableDirector director, IPropertyCollector driver)
         {
@@ -722,7 +722,7 @@ namespace Solid.Timeline
             if (renderer == null)
                 return;
 
-            materialIMissing = false;
+            materialIsMissing = false;
             foreach (TimelineClip clip in GetClips().ToArray())
             {
                 RendererMaterialAsset meshRendererAsset = clip.asset as RendererMaterialAsset;
@@ -753,7 +753,7 @@ namespace Solid.Timeline
                             }
                             else
                             {
-                                materialIMissing = true;
+                                materialIsMissing = true;
                                 Debug.LogError("Missing material on Gameobject: " + renderer.gameObject.name);
                             }
                         }
@@ -773,7 +773,7 @@ namespace Solid.Timeline
         /// </summary>
         public Color GetClipColor()
         {
-            if (materialIMissing)
+            if (materialIsMissing)
             {
                 return Color.red;
             }

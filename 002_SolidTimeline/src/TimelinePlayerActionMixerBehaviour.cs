@@ -54,7 +54,7 @@ namespace Solid.Timeline
             {
                 if(ResetAction != null)
                 {
-                    ExcuteAction(timelinePlayer, ResetAction);
+                    ExecuteAction(timelinePlayer, ResetAction);
                 }
             }
         }
@@ -99,7 +99,7 @@ namespace Solid.Timeline
                     if(currentClip != i)
                     {
                         currentClip = i;
-                        ExcuteAction(timelinePlayer, input.Info);
+                        ExecuteAction(timelinePlayer, input.Info);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Solid.Timeline
         /// Actions that are not listed do nothing. Jump-and-pause/play jumps first and then sets
         /// the play state.
         /// </summary>
-        private void ExcuteAction(TimelinePlayerWithTrackChapter timelinePlayer, TimelinePlayerActionInfo info)
+        private void ExecuteAction(TimelinePlayerWithTrackChapter timelinePlayer, TimelinePlayerActionInfo info)
         {
             switch (info.Action)
             {

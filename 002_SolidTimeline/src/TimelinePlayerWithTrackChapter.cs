@@ -468,7 +468,7 @@ namespace Solid.Timeline
             PlayableDirector.Play();
             // A stop or a rebuild leaves the root playable at the default speed.
             UpdatePlayerSpeed();
-            currentTimeForUI = CalcuateUITime(PlayableDirector.time);
+            currentTimeForUI = CalculateUITime(PlayableDirector.time);
             playState = State.Playing;
         }
 
@@ -923,7 +923,7 @@ namespace Solid.Timeline
                 // through it.
                 if (CurrentChapter.Value == null || !CurrentChapter.Value.ChapterInfo.Invisible)
                 {
-                    currentTimeForUI = CalcuateUITime(tempTime);
+                    currentTimeForUI = CalculateUITime(tempTime);
                 }
 
 
@@ -942,14 +942,14 @@ namespace Solid.Timeline
         /// example, group start 20, an earlier member of 4s and 1.5s into the current member gives
         /// 25.5.
         /// </summary>
-        double CalcuateUITime(double timelineIime)
+        double CalculateUITime(double timelineTime)
         {
             if (CurrentChapter.Value == null)
             {
-                var chapter = GetChapter(timelineIime);
+                var chapter = GetChapter(timelineTime);
                 if (chapter != null)
                 {
-                    double relativeTime = timelineIime - chapter.TimelineClip.start;
+                    double relativeTime = timelineTime - chapter.TimelineClip.start;
                     return chapter.ChapterUIInfo.StartTime + relativeTime;
                 }
                 else
@@ -982,7 +982,7 @@ namespace Solid.Timeline
                                     {
                                         if(container.Chapters[i] == CurrentChapter.Value)
                                         {
-                                            uiPlayheadPosition += (timelineIime - CurrentChapter.Value.TimelineClip.start);
+                                            uiPlayheadPosition += (timelineTime - CurrentChapter.Value.TimelineClip.start);
                                             break;
                                         }
                                         else
@@ -995,19 +995,19 @@ namespace Solid.Timeline
                                 else
                                 {
 
-                                    return item.ChapterUIInfo.StartTime + (timelineIime - item.TimelineClip.start);
+                                    return item.ChapterUIInfo.StartTime + (timelineTime - item.TimelineClip.start);
                                 }
                             }
                         }
                     }
-                    double relativeTime = timelineIime - CurrentChapter.Value.TimelineClip.start;
+                    double relativeTime = timelineTime - CurrentChapter.Value.TimelineClip.start;
                     return CurrentChapter.Value.ChapterUIInfo.StartTime + relativeTime;
                 }
             }
         }
 
         /// <summary>
-        /// The inverse of CalcuateUITime, using the list in UI order. A time at or beyond the end
+        /// The inverse of CalculateUITime, using the list in UI order. A time at or beyond the end
         /// of the last entry clamps to the end of its clip, or of its group's last member clip. A
         /// time in no range returns 0.
         /// </summary>
@@ -1075,7 +1075,7 @@ namespace Solid.Timeline
                     // run.
                     if (trackInfo.SaveAndRestore && OnSave != null)
                     {
-                        OnSave(Id, CalcuateUITime(timelineTime));
+                        OnSave(Id, CalculateUITime(timelineTime));
                     }
                 }
             }
@@ -1086,7 +1086,7 @@ namespace Solid.Timeline
 
             PlayableDirector.Play();
             playState = State.Playing;
-            currentTimeForUI = CalcuateUITime(timelineTime);
+            currentTimeForUI = CalculateUITime(timelineTime);
         }
 
         public void JumpToTime(double uiTime)
@@ -1129,7 +1129,7 @@ namespace Solid.Timeline
 
                 // The small offset places the UI time just inside the chapter instead of on the
                 // boundary with the one before it.
-                currentTimeForUI = CalcuateUITime(startTime) + 0.0001;
+                currentTimeForUI = CalculateUITime(startTime) + 0.0001;
                 Debug.Log("chapter found " + CurrentChapter.Value.ChapterUIInfo.NameKey + " " + startTime);
                 if (trackInfo.SaveAndRestore && OnSave != null)
                 {
@@ -1230,7 +1230,7 @@ namespace Solid.Timeline
                 {
                     // With HoldOnDeactivate the saved value is the held position; otherwise it is
                     // the UI time at 0 after Rewind.
-                    OnSave(Id, CalcuateUITime(playableDirector.time));
+                    OnSave(Id, CalculateUITime(playableDirector.time));
 
                 }
             }

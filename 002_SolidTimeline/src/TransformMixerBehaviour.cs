@@ -64,7 +64,7 @@ namespace Solid.Timeline
             }
         }
 
-        private void CacheTranform(Transform transform)
+        private void CacheTransform(Transform transform)
         {
             if (cachedTransform == null)
             {
@@ -348,7 +348,7 @@ namespace Solid.Timeline
             // The first non-null binding is captured together with its placement at that moment,
             // and that placement becomes StartInfo. It is never refreshed while cachedTransform
             // stays set.
-            CacheTranform(track);
+            CacheTransform(track);
 
             // The per-channel flags are computed once and never recomputed. Clips whose modes
             // change after the first frame are not reflected in them.

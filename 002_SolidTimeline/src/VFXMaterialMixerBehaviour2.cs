@@ -324,10 +324,10 @@ namespace Solid.Timeline
                                 valueVector4 = item.ValueVector4;
                             }
 
-                            Vector4 startvalueVector4 = helper.StartValuesVector4[item.PropertyName];
+                            Vector4 startValueVector4 = helper.StartValuesVector4[item.PropertyName];
                             if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && item.OverrideStart || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithNextClip)
                             {
-                                startvalueVector4 = valueVector4;
+                                startValueVector4 = valueVector4;
                                 inputWeight = 1.0f;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After && item.OverrideEnd)
@@ -336,7 +336,7 @@ namespace Solid.Timeline
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithPreviousClip)
                             {
-                                startvalueVector4 = valueVector4;
+                                startValueVector4 = valueVector4;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                             {
@@ -354,14 +354,14 @@ namespace Solid.Timeline
                                     valueVector4 = clipVector4Value.After;
                                 }
 
-                                startvalueVector4 = valueVector4;
+                                startValueVector4 = valueVector4;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InOtherClip)
                             {
                                 continue;
                             }
 
-                            Vector4 mixedVector4Value = Vector4.Lerp(startvalueVector4, valueVector4, inputWeight);
+                            Vector4 mixedVector4Value = Vector4.Lerp(startValueVector4, valueVector4, inputWeight);
                             if (valuesVector4.ContainsKey(item.PropertyName) == false)
                             {
                                 valuesVector4.Add(item.PropertyName, mixedVector4Value);
@@ -389,10 +389,10 @@ namespace Solid.Timeline
                                 valueVector3 = item.ValueVector3;
                             }
 
-                            Vector3 startvalueVector3 = helper.StartValuesVector3[item.PropertyName];
+                            Vector3 startValueVector3 = helper.StartValuesVector3[item.PropertyName];
                             if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && item.OverrideStart || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithNextClip)
                             {
-                                startvalueVector3 = valueVector3;
+                                startValueVector3 = valueVector3;
                                 inputWeight = 1.0f;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After && item.OverrideEnd)
@@ -401,7 +401,7 @@ namespace Solid.Timeline
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithPreviousClip)
                             {
-                                startvalueVector3 = valueVector3;
+                                startValueVector3 = valueVector3;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                             {
@@ -419,14 +419,14 @@ namespace Solid.Timeline
                                     valueVector3 = clipVector3Value.After;
                                 }
 
-                                startvalueVector3 = valueVector3;
+                                startValueVector3 = valueVector3;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InOtherClip)
                             {
                                 continue;
                             }
 
-                            Vector3 mixedVector3Value = Vector4.Lerp(startvalueVector3, valueVector3, inputWeight);
+                            Vector3 mixedVector3Value = Vector4.Lerp(startValueVector3, valueVector3, inputWeight);
                             if (valuesVector3.ContainsKey(item.PropertyName) == false)
                             {
                                 valuesVector3.Add(item.PropertyName, mixedVector3Value);
@@ -455,10 +455,10 @@ namespace Solid.Timeline
                                 valueVector2 = item.ValueVector2;
                             }
 
-                            Vector2 startvalueVector2 = helper.StartValuesVector2[item.PropertyName];
+                            Vector2 startValueVector2 = helper.StartValuesVector2[item.PropertyName];
                             if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && item.OverrideStart || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithNextClip)
                             {
-                                startvalueVector2 = valueVector2;
+                                startValueVector2 = valueVector2;
                                 inputWeight = 1.0f;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After && item.OverrideEnd)
@@ -467,7 +467,7 @@ namespace Solid.Timeline
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithPreviousClip)
                             {
-                                startvalueVector2 = valueVector2;
+                                startValueVector2 = valueVector2;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor || timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                             {
@@ -485,14 +485,14 @@ namespace Solid.Timeline
                                     valueVector2 = clipVector2Value.After;
                                 }
 
-                                startvalueVector2 = valueVector2;
+                                startValueVector2 = valueVector2;
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InOtherClip)
                             {
                                 continue;
                             }
 
-                            Vector2 mixedVector2Value = Vector2.Lerp(startvalueVector2, valueVector2, inputWeight);
+                            Vector2 mixedVector2Value = Vector2.Lerp(startValueVector2, valueVector2, inputWeight);
                             if (valuesVector2.ContainsKey(item.PropertyName) == false)
                             {
                                 valuesVector2.Add(item.PropertyName, mixedVector2Value);
