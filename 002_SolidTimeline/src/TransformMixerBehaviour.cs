@@ -340,15 +340,15 @@ namespace Solid.Timeline
                 Debug.Log("ProcessFrame");
             }
 
-            var track = playerData as Transform;
+            var transform = playerData as Transform;
 
-            if (track == null)
+            if (transform == null)
                 return;
 
             // The first non-null binding is captured together with its placement at that moment,
             // and that placement becomes StartInfo. It is never refreshed while cachedTransform
             // stays set.
-            CacheTransform(track);
+            CacheTransform(transform);
 
             // The per-channel flags are computed once and never recomputed. Clips whose modes
             // change after the first frame are not reflected in them.
@@ -356,9 +356,9 @@ namespace Solid.Timeline
 
             var inputCount = playable.GetInputCount();
 
-            var timelineStartTime = playable.GetGraph().GetRootPlayable(0).GetTime();
+            var timelineTime = playable.GetGraph().GetRootPlayable(0).GetTime();
 
-            lastTime = timelineStartTime;
+            lastTime = timelineTime;
 
             var startPosition = StartInfo.Position;
             var startRotation = StartInfo.Rotation;
@@ -375,17 +375,17 @@ namespace Solid.Timeline
             // And since some clips might not want to modify all values and we only have one instance of the cached transform object, we also need to revert this object fully
             if (hasPositionClip)
             {
-                track.localPosition = StartInfo.Position;
+                transform.localPosition = StartInfo.Position;
             }
 
             if (hasRotationClip)
             {
-                track.localRotation = StartInfo.Rotation;
+                transform.localRotation = StartInfo.Rotation;
             }
 
             if (hasScaleClip)
             {
-                track.localScale = StartInfo.Scale;
+                transform.localScale = StartInfo.Scale;
             }
 
             // Per clip flags for overrideing rotations/positions in between and optimize return of native values 
@@ -407,7 +407,7 @@ namespace Solid.Timeline
                 var inputBehaviour = input.GetBehaviour();
                 // Negative before the clip starts. It is capped at the clip length once past the
                 // end, so a clip 2s long starting at 3s gives 2 at time 7 and -1 at time 2.
-                var clipRelativeTime = timelineStartTime - inputBehaviour.Start;
+                var clipRelativeTime = timelineTime - inputBehaviour.Start;
 
                 if (clipRelativeTime > (inputBehaviour.End - inputBehaviour.Start))
                     clipRelativeTime = inputBehaviour.End - inputBehaviour.Start;
@@ -421,15 +421,15 @@ namespace Solid.Timeline
                 // neighbour.
                 if (i < inputCount - 1)
                 {
-                    var nextInput = (ScriptPlayable<TransformBehaviour>)playable.GetInput(i + 1);
-                    this.nextInput = nextInput.GetBehaviour();
+                    var nextInputPlayable = (ScriptPlayable<TransformBehaviour>)playable.GetInput(i + 1);
+                    nextInput = nextInputPlayable.GetBehaviour();
                 }
                 else
                 {
                     nextInput = null;
                 }
 
-                var timelineRelativeToClipState = MixerHelper.GetTimelineRelativeToClipState(timelineStartTime, inputBehaviour, previousInput, nextInput);
+                var timelineRelativeToClipState = MixerHelper.GetTimelineRelativeToClipState(timelineTime, inputBehaviour, previousInput, nextInput);
                 if (ShowDebug)
                     Debug.Log("timelineRelativeToClipState " + i + " " + timelineRelativeToClipState);
 
@@ -439,7 +439,7 @@ namespace Solid.Timeline
                 if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InOtherClip &&
                     clipPercentage < 0)
                 {
-                    CacheClipTargetValues(inputBehaviour, previousInput, track);
+                    CacheClipTargetValues(inputBehaviour, previousInput, transform);
                     previousInput = inputBehaviour;
                     continue;
                 }
@@ -498,7 +498,7 @@ namespace Solid.Timeline
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
                             timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
-                            var clipStart = inputBehaviour.Info.GetStartPosition(track);
+                            var clipStart = inputBehaviour.Info.GetStartPosition(transform);
                             clipStart = Vector3.Lerp(startPosition, clipStart, easeOutFactor);
                             startPosition = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(startPosition, clipStart);
                             if (ShowDebug)
@@ -522,7 +522,7 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideStartPosition &&
                                 timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                             {
-                                var clipStart = inputBehaviour.Info.GetStartPosition(track);
+                                var clipStart = inputBehaviour.Info.GetStartPosition(transform);
                                 startPosition = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(StartInfo.Position, clipStart);
                             }
                             else
@@ -551,7 +551,7 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideStartPosition &&
                                 timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                             {
-                                var clipStart = inputBehaviour.Info.GetStartPosition(track);
+                                var clipStart = inputBehaviour.Info.GetStartPosition(transform);
                                 startPosition = inputBehaviour.Info.AnimatePositionForAxis.GetFiltered(StartInfo.Position, clipStart);
                             }
                             else
@@ -567,11 +567,11 @@ namespace Solid.Timeline
                     Vector3 targetPosition = startPosition;
                     if (inputBehaviour.Info.PositionMode == SetMode.Absolute)
                     {
-                        targetPosition = inputBehaviour.Info.GetTargetPosition(track);
+                        targetPosition = inputBehaviour.Info.GetTargetPosition(transform);
                     }
                     else if (inputBehaviour.Info.PositionMode == SetMode.Relative)
                     {
-                        var clipEnd = inputBehaviour.Info.TransformDirection(track, inputBehaviour.Info.TargetPosition);
+                        var clipEnd = inputBehaviour.Info.TransformDirection(transform, inputBehaviour.Info.TargetPosition);
                         targetPosition = targetPosition + clipEnd;
                     }
 
@@ -610,7 +610,7 @@ namespace Solid.Timeline
                             // Once the clip is fully over, its target is cached for the next clip
                             // and the rest of the clip is skipped. blendingPos is cleared so a
                             // finished clip does not pin the position.
-                            CacheClipTargetValues(inputBehaviour, previousInput, track);
+                            CacheClipTargetValues(inputBehaviour, previousInput, transform);
                             previousInput = inputBehaviour;
                             blendingPos = false;
                             continue;
@@ -656,7 +656,7 @@ namespace Solid.Timeline
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
                             timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
-                            var clipStart = inputBehaviour.Info.GetStartRotation(track);
+                            var clipStart = inputBehaviour.Info.GetStartRotation(transform);
                             startRotation = Quaternion.Slerp(startRotation, clipStart, easeOutFactor);
                         }
                         else if (previousInput != null)
@@ -672,7 +672,7 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideStartRotation &&
                                 timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                             {
-                                startRotation = inputBehaviour.Info.GetStartRotation(track);
+                                startRotation = inputBehaviour.Info.GetStartRotation(transform);
                             }
                             else
                             {
@@ -694,7 +694,7 @@ namespace Solid.Timeline
                         else if (inputBehaviour.Info.OverrideStartRotation &&
                                  timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                         {
-                            startRotation = inputBehaviour.Info.GetStartRotation(track);
+                            startRotation = inputBehaviour.Info.GetStartRotation(transform);
                         }
                         else
                         {
@@ -712,12 +712,12 @@ namespace Solid.Timeline
                         var targetEulerAngles = startRotation.eulerAngles;
                         if (inputBehaviour.Info.RotationMode == SetMode.Absolute)
                         {
-                            targetEulerAngles = inputBehaviour.Info.GetTargetRotation(track).eulerAngles;
+                            targetEulerAngles = inputBehaviour.Info.GetTargetRotation(transform).eulerAngles;
                         }
                         else if (inputBehaviour.Info.RotationMode == SetMode.Relative)
                         {
                             var clipEnd =
-                                inputBehaviour.Info.TransformRotation(track, inputBehaviour.Info.TargetRotation);
+                                inputBehaviour.Info.TransformRotation(transform, inputBehaviour.Info.TargetRotation);
                             if (inputBehaviour.Info.UseEulerAnglesForCalculation)
                                 targetEulerAngles = targetEulerAngles + clipEnd.eulerAngles;
                             else
@@ -750,7 +750,7 @@ namespace Solid.Timeline
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                             {
-                                CacheClipTargetValues(inputBehaviour, previousInput, track);
+                                CacheClipTargetValues(inputBehaviour, previousInput, transform);
                                 previousInput = inputBehaviour;
                                 blendingRot = false;
                                 continue;
@@ -766,9 +766,9 @@ namespace Solid.Timeline
                                         // toward the earlier start as the ease-out completes.
                                         modifiedInputWeight =
                                             1 - (float) inputBehaviour.GetEaseOutPercentage(clipRelativeTime);
-                                        var ttt = startRotation;
+                                        var previousStartRotation = startRotation;
                                         startRotation = Quaternion.Euler(targetEulerAngles);
-                                        targetEulerAngles = ttt.eulerAngles;
+                                        targetEulerAngles = previousStartRotation.eulerAngles;
                                     }
                                     else
                                     {
@@ -805,14 +805,14 @@ namespace Solid.Timeline
                         var targetRotation = startRotation;
                         if (inputBehaviour.Info.RotationMode == SetMode.Absolute)
                         {
-                            targetRotation = inputBehaviour.Info.GetTargetRotation(track);
+                            targetRotation = inputBehaviour.Info.GetTargetRotation(transform);
                         }
                         else if (inputBehaviour.Info.RotationMode == SetMode.Relative)
                         {
                             // The clip's rotation is applied on the left of the start rotation, so
                             // it turns the start about the parent's axes.
                             targetRotation =
-                                inputBehaviour.Info.TransformRotation(track, inputBehaviour.Info.TargetRotation) *
+                                inputBehaviour.Info.TransformRotation(transform, inputBehaviour.Info.TargetRotation) *
                                 targetRotation;
                         }
 
@@ -842,7 +842,7 @@ namespace Solid.Timeline
                             }
                             else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                             {
-                                CacheClipTargetValues(inputBehaviour, previousInput, track);
+                                CacheClipTargetValues(inputBehaviour, previousInput, transform);
                                 previousInput = inputBehaviour;
                                 blendingRot = false;
                                 continue;
@@ -855,9 +855,9 @@ namespace Solid.Timeline
                                     {
                                         modifiedInputWeight =
                                             1 - (float) inputBehaviour.GetEaseOutPercentage(clipRelativeTime);
-                                        var ttt = startRotation;
+                                        var previousStartRotation = startRotation;
                                         startRotation = targetRotation;
-                                        targetRotation = ttt;
+                                        targetRotation = previousStartRotation;
                                     }
                                     else
                                     {
@@ -901,15 +901,15 @@ namespace Solid.Timeline
                         {
                             if(!previousInput.Info.OverrideEnd)
                             {
-                                MixerHelper.SetPosition(track, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
+                                MixerHelper.SetPosition(transform, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
                                 if(!inputBehaviour.Info.RotateAroundSetPositionOnly)
-                                    MixerHelper.SetRotation(track, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
+                                    MixerHelper.SetRotation(transform, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
                                 
                             }
                             if (inputBehaviour.Info.OverrideStart)
                             {
                                 startRotateAroundAngle = inputBehaviour.Info.StartRotateAroundAngle;
-                                MixerHelper.RotateAround(track, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint, 
+                                MixerHelper.RotateAround(transform, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint, 
                                     inputBehaviour.Info.RotationAxis, startRotateAroundAngle, inputBehaviour.Info.RotateAroundSetPositionOnly, inputBehaviour.Info.RotateAroundMode);
                             }
                             previousInput = inputBehaviour;
@@ -937,7 +937,7 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideEnd)
                             {
                                 endRotateAroundAngle = inputBehaviour.Info.TargetRotateAroundAngle;
-                                MixerHelper.RotateAround(track, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
+                                MixerHelper.RotateAround(transform, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
                                     inputBehaviour.Info.RotationAxis, endRotateAroundAngle, inputBehaviour.Info.RotateAroundSetPositionOnly, inputBehaviour.Info.RotateAroundMode);
                             }
                             else
@@ -946,9 +946,9 @@ namespace Solid.Timeline
                                 // ends. An earlier clip would otherwise undo a later clip's orbit.
                                 if (i == inputCount - 1)
                                 {
-                                    MixerHelper.SetPosition(track, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
+                                    MixerHelper.SetPosition(transform, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
                                     if (!inputBehaviour.Info.RotateAroundSetPositionOnly)
-                                        MixerHelper.SetRotation(track, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
+                                        MixerHelper.SetRotation(transform, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
                                 }
                             }
                             previousInput = inputBehaviour;
@@ -959,10 +959,10 @@ namespace Solid.Timeline
                             // The length of the overlap between the two clips. The angle
                             // crossfades from the previous target to this clip's start across it:
                             // with an overlap of 1 and a time of 0.25, 25% of the way.
-                            var clipsCount = previousInput.End - inputBehaviour.Start;
-                            var clipsOverlayPercentage = (float) (clipRelativeTime / clipsCount);
+                            var overlapDuration = previousInput.End - inputBehaviour.Start;
+                            var overlapPercentage = (float) (clipRelativeTime / overlapDuration);
                             startRotateAroundAngle = Mathf.Lerp(previousInput.Info.TargetRotateAroundAngle,
-                                inputBehaviour.Info.StartRotateAroundAngle, clipsOverlayPercentage);
+                                inputBehaviour.Info.StartRotateAroundAngle, overlapPercentage);
                         }
                         else
                         {
@@ -974,13 +974,13 @@ namespace Solid.Timeline
                     {
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor)
                         {
-                            MixerHelper.SetPosition(track, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
+                            MixerHelper.SetPosition(transform, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
                             if (!inputBehaviour.Info.RotateAroundSetPositionOnly)
-                                MixerHelper.SetRotation(track, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
+                                MixerHelper.SetRotation(transform, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
                             if (inputBehaviour.Info.OverrideStart)
                             {
                                 startRotateAroundAngle = inputBehaviour.Info.StartRotateAroundAngle;
-                                MixerHelper.RotateAround(track, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
+                                MixerHelper.RotateAround(transform, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
                                     inputBehaviour.Info.RotationAxis, startRotateAroundAngle, inputBehaviour.Info.RotateAroundSetPositionOnly, inputBehaviour.Info.RotateAroundMode);
                             }
                             previousInput = inputBehaviour;
@@ -1000,16 +1000,16 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideEnd)
                             {
                                 endRotateAroundAngle = inputBehaviour.Info.TargetRotateAroundAngle;
-                                MixerHelper.RotateAround(track, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
+                                MixerHelper.RotateAround(transform, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
                                     inputBehaviour.Info.RotationAxis, endRotateAroundAngle, inputBehaviour.Info.RotateAroundSetPositionOnly, inputBehaviour.Info.RotateAroundMode);
                             }
                             else
                             {
                                 if (i == inputCount - 1)
                                 {
-                                    MixerHelper.SetPosition(track, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
+                                    MixerHelper.SetPosition(transform, StartInfo.Position, inputBehaviour.Info.RotateAroundMode);
                                     if (!inputBehaviour.Info.RotateAroundSetPositionOnly)
-                                        MixerHelper.SetRotation(track, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
+                                        MixerHelper.SetRotation(transform, StartInfo.Rotation, inputBehaviour.Info.RotateAroundMode);
                                 }
                             }
                             previousInput = inputBehaviour;
@@ -1027,12 +1027,12 @@ namespace Solid.Timeline
                     modifiedInputWeight = inputWeight *
                                           inputBehaviour.Info.RotateAroundCurve.Evaluate(vanillaEasePercentage);
 
-                    var targetEulerAngles = inputBehaviour.Info.TargetRotateAroundAngle;
+                    var targetRotateAroundAngle = inputBehaviour.Info.TargetRotateAroundAngle;
 
                     if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor &&
                              inputBehaviour.Info.OverrideStart)
                     {
-                        targetEulerAngles = startRotateAroundAngle;
+                        targetRotateAroundAngle = startRotateAroundAngle;
 
                         modifiedInputWeight = 1;
                     }
@@ -1043,7 +1043,7 @@ namespace Solid.Timeline
                     }
                     else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.MixesWithPreviousClip)
                     {
-                        targetEulerAngles = startRotateAroundAngle;
+                        targetRotateAroundAngle = startRotateAroundAngle;
                     }
                     else
                     {
@@ -1063,7 +1063,7 @@ namespace Solid.Timeline
                         }
                         else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                         {
-                            CacheClipTargetValues(inputBehaviour, previousInput, track);
+                            CacheClipTargetValues(inputBehaviour, previousInput, transform);
                             previousInput = inputBehaviour;
                             blendingRotAnchor = false;
                             continue;
@@ -1076,9 +1076,9 @@ namespace Solid.Timeline
                                 {
                                     modifiedInputWeight =
                                         1 - (float) inputBehaviour.GetEaseOutPercentage(clipRelativeTime);
-                                    var ttt = startRotateAroundAngle;
-                                    startRotateAroundAngle = targetEulerAngles;
-                                    targetEulerAngles = ttt;
+                                    var previousStartAngle = startRotateAroundAngle;
+                                    startRotateAroundAngle = targetRotateAroundAngle;
+                                    targetRotateAroundAngle = previousStartAngle;
                                 }
                                 else
                                 {
@@ -1094,8 +1094,8 @@ namespace Solid.Timeline
                     // The orbit angle is applied immediately through MixerHelper and is not
                     // gathered into endPosition. A position clip's write at the end of the frame
                     // can therefore replace the orbit position.
-                    endRotateAroundAngle = MixerHelper.GetAngleAtPercentage(startRotateAroundAngle, targetEulerAngles, modifiedInputWeight, rotations, inputBehaviour.Info.RotateAroundDirection);
-                    MixerHelper.RotateAround(track, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
+                    endRotateAroundAngle = MixerHelper.GetAngleAtPercentage(startRotateAroundAngle, targetRotateAroundAngle, modifiedInputWeight, rotations, inputBehaviour.Info.RotateAroundDirection);
+                    MixerHelper.RotateAround(transform, StartInfo, inputBehaviour.Info.RotateAroundPoint, inputBehaviour.Info.CachedRotateAroundPoint,
                         inputBehaviour.Info.RotationAxis, endRotateAroundAngle, inputBehaviour.Info.RotateAroundSetPositionOnly, inputBehaviour.Info.RotateAroundMode);
                 }
 
@@ -1111,7 +1111,7 @@ namespace Solid.Timeline
                         if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor && inputBehaviour.Info.OverrideStart ||
                             timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip)
                         {
-                            var clipStart = inputBehaviour.Info.GetStartScale(track);
+                            var clipStart = inputBehaviour.Info.GetStartScale(transform);
                             clipStart = Vector3.Lerp(startScale, clipStart, easeOutFactor);
                             startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                         }
@@ -1128,7 +1128,7 @@ namespace Solid.Timeline
                             if (inputBehaviour.Info.OverrideStartScale &&
                                 timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                             {
-                                var clipStart = inputBehaviour.Info.GetStartScale(track);
+                                var clipStart = inputBehaviour.Info.GetStartScale(transform);
                                 startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                             }
                             else
@@ -1150,7 +1150,7 @@ namespace Solid.Timeline
                         else if (inputBehaviour.Info.OverrideStartScale &&
                                  timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.Befor)
                         {
-                            var clipStart = inputBehaviour.Info.GetStartScale(track);
+                            var clipStart = inputBehaviour.Info.GetStartScale(transform);
                             startScale = inputBehaviour.Info.AnimateScaleForAxis.GetFiltered(startScale, clipStart);
                         }
                         else
@@ -1163,11 +1163,11 @@ namespace Solid.Timeline
 
                     if (inputBehaviour.Info.ScaleMode == SetMode.Absolute)
                     {
-                        targetScale = inputBehaviour.Info.GetTargetScale(track);
+                        targetScale = inputBehaviour.Info.GetTargetScale(transform);
                     }
                     else if (inputBehaviour.Info.ScaleMode == SetMode.Relative)
                     {
-                        var clipEnd = inputBehaviour.Info.TransformScale(track, inputBehaviour.Info.TargetScale);
+                        var clipEnd = inputBehaviour.Info.TransformScale(transform, inputBehaviour.Info.TargetScale);
                         targetScale = targetScale + clipEnd;
                     }
 
@@ -1197,7 +1197,7 @@ namespace Solid.Timeline
                         }
                         else if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After)
                         {
-                            CacheClipTargetValues(inputBehaviour, previousInput, track);
+                            CacheClipTargetValues(inputBehaviour, previousInput, transform);
                             previousInput = inputBehaviour;
                             blendingScale = false;
                             continue;
@@ -1224,7 +1224,7 @@ namespace Solid.Timeline
 
                 // Every clip that reaches this point caches its target so the next clip in order
                 // can chain from it.
-                CacheClipTargetValues(inputBehaviour, previousInput, track);
+                CacheClipTargetValues(inputBehaviour, previousInput, transform);
                 previousInput = inputBehaviour;
             }
 
@@ -1233,21 +1233,21 @@ namespace Solid.Timeline
             // is kept.
             if (hasPositionClip & blendingPos)
             {
-                track.localPosition = endPosition;
+                transform.localPosition = endPosition;
                 if (ShowDebug)
                     Debug.Log("Set " + endPosition.ToString("F4"));
             }
 
             if (hasRotationClip & blendingRot)
             {
-                track.localRotation = endRotation;
+                transform.localRotation = endRotation;
                 if (ShowDebug)
                     Debug.Log("Set " + endRotation.eulerAngles.ToString("F4"));
             }
 
             if (hasScaleClip & blendingScale)
             {
-                track.localScale = endScale;
+                transform.localScale = endScale;
             }
         }
     }
