@@ -204,10 +204,10 @@ namespace Solid.Timeline
             }
         }
 
-		public void SetPossiblePropertyNames(VisualEffect material, ClipType clipType)
+		public void SetPossiblePropertyNames(VisualEffect visualEffect, ClipType clipType)
 		{
             var exposedProperties = new List<VFXExposedProperty>();
-            material.visualEffectAsset.GetExposedProperties(exposedProperties);
+            visualEffect.visualEffectAsset.GetExposedProperties(exposedProperties);
             possiblePropertyNames.Clear();
             foreach (var prop in exposedProperties)
             {

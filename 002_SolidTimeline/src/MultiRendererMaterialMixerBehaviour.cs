@@ -356,10 +356,10 @@ namespace Solid.Timeline
                                                 {
                                                     continue;
                                                 }
-                                                float val = Mathf.Lerp(startValueFloat, targetValueFloat, inputWeight);
+                                                float mixedValueFloat = Mathf.Lerp(startValueFloat, targetValueFloat, inputWeight);
                                                 if (!endValueManagerFloat.HasValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName))
                                                 {
-                                                    endValueManagerFloat.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, val);
+                                                    endValueManagerFloat.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, mixedValueFloat);
                                                 }
                                                 else
                                                 {
@@ -367,7 +367,7 @@ namespace Solid.Timeline
                                                     // by its own weight. For example, previous 0, this
                                                     // clip 1, weight 0.25 gives 0.25.
                                                     endValueManagerFloat.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName,
-                                                         Mathf.Lerp(endValueManagerFloat.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), val, inputWeight));
+                                                         Mathf.Lerp(endValueManagerFloat.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), mixedValueFloat, inputWeight));
 
                                                 }
 
@@ -425,15 +425,15 @@ namespace Solid.Timeline
                                                 {
                                                     continue;
                                                 }
-                                                Vector4 val2 = Vector4.Lerp(startValueVector4, targetValueVector4, inputWeight);
+                                                Vector4 mixedValueVector4 = Vector4.Lerp(startValueVector4, targetValueVector4, inputWeight);
                                                 if (!endValueManagerVector4.HasValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName))
                                                 {
-                                                    endValueManagerVector4.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, val2);
+                                                    endValueManagerVector4.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, mixedValueVector4);
                                                 }
                                                 else
                                                 {
                                                     endValueManagerVector4.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName,
-                                                         Vector4.Lerp(endValueManagerVector4.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), val2, inputWeight));
+                                                         Vector4.Lerp(endValueManagerVector4.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), mixedValueVector4, inputWeight));
 
                                                 }
                                                 break;
@@ -491,15 +491,15 @@ namespace Solid.Timeline
                                                     continue;
                                                 }
 
-                                                Color val3 = Color.Lerp(startValueColor, targetValueColor, inputWeight);
+                                                Color mixedValueColor = Color.Lerp(startValueColor, targetValueColor, inputWeight);
                                                 if (!endValueManagerColor.HasValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName))
                                                 {
-                                                    endValueManagerColor.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, val3);
+                                                    endValueManagerColor.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName, mixedValueColor);
                                                 }
                                                 else
                                                 {
                                                     endValueManagerColor.SetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName,
-                                                        (Color)Vector4.Lerp(endValueManagerColor.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), val3, inputWeight));
+                                                        (Color)Vector4.Lerp(endValueManagerColor.GetValue(j, rendererMaterialClipValueInfo.Index, rendererMaterialClipValueInfo.PropertyName), mixedValueColor, inputWeight));
 
                                                 }
                                                 break;

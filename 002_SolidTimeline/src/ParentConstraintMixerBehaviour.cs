@@ -119,8 +119,8 @@ namespace Solid.Timeline
                 // either; once the timeline passes the next clip's end, this clip is skipped.
                 if (currentTimelineTime > input.Clip.end && i + 1 < inputCount)
                 {
-                    var inputPlayable2 = (ScriptPlayable<ParentConstraintBehaviour>)playable.GetInput(i + 1);
-                    var futureInput = inputPlayable2.GetBehaviour();
+                    var nextInputPlayable = (ScriptPlayable<ParentConstraintBehaviour>)playable.GetInput(i + 1);
+                    var futureInput = nextInputPlayable.GetBehaviour();
                     if (currentTimelineTime > futureInput.Clip.end)
                     {
                         // Only use if futureInput is not longer then the current clip

@@ -52,10 +52,10 @@ namespace Solid.Timeline
         public float Weight;
         public List<SourceInfo> Sources;
 
-        public PositionConstraintStartInfo(PositionConstraint PositionConstraint)
+        public PositionConstraintStartInfo(PositionConstraint positionConstraint)
         {
-            Weight = PositionConstraint.weight;
-            Sources = SourceInfo.GetSourceInfos(PositionConstraint);
+            Weight = positionConstraint.weight;
+            Sources = SourceInfo.GetSourceInfos(positionConstraint);
         }
 
         public PositionConstraintStartInfo()
@@ -190,8 +190,8 @@ namespace Solid.Timeline
             for (int i = 0; i < inputCount; i++)
             {
                 var clipWeight = playable.GetInputWeight(i);
-                var beh = (ScriptPlayable<PositionConstraintBehaviour>)playable.GetInput(i);
-                var input = beh.GetBehaviour();
+                var inputPlayable = (ScriptPlayable<PositionConstraintBehaviour>)playable.GetInput(i);
+                var input = inputPlayable.GetBehaviour();
 
                 // Local time is clamped to the clip's length, so after the end the clip holds its
                 // final state.
@@ -215,8 +215,8 @@ namespace Solid.Timeline
                 {
                     if (i + 1 < inputCount)
                     {
-                        var nextBeh = (ScriptPlayable<PositionConstraintBehaviour>)playable.GetInput(i + 1);
-                        var nextInput = nextBeh.GetBehaviour();
+                        var nextInputPlayable = (ScriptPlayable<PositionConstraintBehaviour>)playable.GetInput(i + 1);
+                        var nextInput = nextInputPlayable.GetBehaviour();
                         if (time > nextInput.Clip.end)
                         {
                             continue;

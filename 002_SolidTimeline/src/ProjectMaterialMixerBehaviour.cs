@@ -296,18 +296,18 @@ namespace Solid.Timeline
                                             continue;
                                         }
 
-                                        float value2 = Mathf.Lerp(startValue, value, inputWeight);
+                                        float mixedValue = Mathf.Lerp(startValue, value, inputWeight);
 
                                         if (!valuesFloat.ContainsKey(valueInfo.PropertyName))
                                         {
-                                            valuesFloat.Add(valueInfo.PropertyName, value2);
+                                            valuesFloat.Add(valueInfo.PropertyName, mixedValue);
                                         }
                                         else
                                         {
                                             // A later clip touching the same property blends over
                                             // the earlier result by its own weight, so input order
                                             // decides precedence.
-                                            valuesFloat[valueInfo.PropertyName] = Mathf.Lerp(valuesFloat[valueInfo.PropertyName], value2, inputWeight);
+                                            valuesFloat[valueInfo.PropertyName] = Mathf.Lerp(valuesFloat[valueInfo.PropertyName], mixedValue, inputWeight);
                                         }
                                     }
                                     break;
@@ -345,15 +345,15 @@ namespace Solid.Timeline
                                             continue;
                                         }
 
-                                        Vector4 value2 = Vector4.Lerp(startValue, value, inputWeight);
+                                        Vector4 mixedValue = Vector4.Lerp(startValue, value, inputWeight);
 
                                         if (!valuesVector4.ContainsKey(valueInfo.PropertyName))
                                         {
-                                            valuesVector4.Add(valueInfo.PropertyName, value2);
+                                            valuesVector4.Add(valueInfo.PropertyName, mixedValue);
                                         }
                                         else
                                         {
-                                            valuesVector4[valueInfo.PropertyName] = Vector4.Lerp(valuesVector4[valueInfo.PropertyName], value2, inputWeight);
+                                            valuesVector4[valueInfo.PropertyName] = Vector4.Lerp(valuesVector4[valueInfo.PropertyName], mixedValue, inputWeight);
                                         }
                                     }
                                     break;
@@ -393,15 +393,15 @@ namespace Solid.Timeline
                                             continue;
                                         }
 
-                                        Color value2 = Color.Lerp(startValue, value, inputWeight);
+                                        Color mixedValue = Color.Lerp(startValue, value, inputWeight);
 
                                         if (!valuesColor.ContainsKey(valueInfo.PropertyName))
                                         {
-                                            valuesColor.Add(valueInfo.PropertyName, value2);
+                                            valuesColor.Add(valueInfo.PropertyName, mixedValue);
                                         }
                                         else
                                         {
-                                            valuesColor[valueInfo.PropertyName] = Color.Lerp(valuesColor[valueInfo.PropertyName], value2, inputWeight);
+                                            valuesColor[valueInfo.PropertyName] = Color.Lerp(valuesColor[valueInfo.PropertyName], mixedValue, inputWeight);
                                         }
                                     }
                                     break;

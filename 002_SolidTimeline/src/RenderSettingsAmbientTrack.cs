@@ -18,15 +18,15 @@ namespace Solid.Timeline
             // here means CreatePlayable can pass it on to each behaviour.
             foreach (TimelineClip clip in GetClips())
             {
-                RenderSettingsAmbientAsset curveClip = clip.asset as RenderSettingsAmbientAsset;
-                if (curveClip != null)
+                RenderSettingsAmbientAsset asset = clip.asset as RenderSettingsAmbientAsset;
+                if (asset != null)
                 {
                     // Pass through duration to clip at runtime
-                    curveClip.Start = clip.start;
-                    curveClip.End = clip.end;
-                    curveClip.EaseOutDuration = clip.easeOutDuration;
-                    curveClip.EaseInDuration = clip.easeInDuration;
-                    curveClip.Duration = clip.duration;
+                    asset.Start = clip.start;
+                    asset.End = clip.end;
+                    asset.EaseOutDuration = clip.easeOutDuration;
+                    asset.EaseInDuration = clip.easeInDuration;
+                    asset.Duration = clip.duration;
                 }
             }
 

@@ -17,15 +17,15 @@ namespace Solid.Timeline
         {
             foreach (TimelineClip clip in GetClips())
             {
-                RenderSettingsMaterialAsset curveClip = clip.asset as RenderSettingsMaterialAsset;
-                if (curveClip != null)
+                RenderSettingsMaterialAsset asset = clip.asset as RenderSettingsMaterialAsset;
+                if (asset != null)
                 {
                     // Pass through duration to clip at runtime
-                    curveClip.Start = clip.start;
-                    curveClip.End = clip.end;
-                    curveClip.EaseOutDuration = clip.easeOutDuration;
-                    curveClip.EaseInDuration = clip.easeInDuration;
-                    curveClip.Duration = clip.duration;
+                    asset.Start = clip.start;
+                    asset.End = clip.end;
+                    asset.EaseOutDuration = clip.easeOutDuration;
+                    asset.EaseInDuration = clip.easeInDuration;
+                    asset.Duration = clip.duration;
                 }
             }
 

@@ -96,7 +96,7 @@ namespace Solid.Timeline
                     // infos.
                     helper.InfoMaterials.Add(new List<List<RendererMaterialClipValueInfo>>());
 
-                    foreach (Material mater in cachedMaterials)
+                    foreach (Material cachedMaterial in cachedMaterials)
                     {
                         helper.InfoMaterials[i].Add(new List<RendererMaterialClipValueInfo>());
                     }
@@ -130,34 +130,34 @@ namespace Solid.Timeline
             bool hasChange = false;
             for (int i = 0; i < renderer.sharedMaterials.Length; i++)
             {
-                ClipData<Material> mater = helper.GetClipMaterialValue(i, clipIndex);
+                ClipData<Material> clipMaterials = helper.GetClipMaterialValue(i, clipIndex);
 
                 if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.Befor
-                    && mater.Before != null)
+                    && clipMaterials.Before != null)
                 {
-                    if (mat[i].name != mater.Before.name)
+                    if (mat[i].name != clipMaterials.Before.name)
                     {
-                        mat[i] = mater.Before;
+                        mat[i] = clipMaterials.Before;
                         hasChange = true;
                     }
                 }
                 else
                 if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.InClip
-                    && mater.InClip != null)
+                    && clipMaterials.InClip != null)
                 {
-                    if (mat[i].name != mater.InClip.name)
+                    if (mat[i].name != clipMaterials.InClip.name)
                     {
-                        mat[i] = mater.InClip;
+                        mat[i] = clipMaterials.InClip;
                         hasChange = true;
                     }
                 }
                 else
                 if (timelineRelativeToClipState == MixerHelper.TimelineRelativeToClipState.After
-                    && mater.After != null)
+                    && clipMaterials.After != null)
                 {
-                    if (mat[i].name != mater.After.name)
+                    if (mat[i].name != clipMaterials.After.name)
                     {
-                        mat[i] = mater.After;
+                        mat[i] = clipMaterials.After;
                         hasChange = true;
                     }
                 }

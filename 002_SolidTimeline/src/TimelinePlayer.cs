@@ -324,9 +324,9 @@ namespace Solid.Timeline
                     sceneObj = (sceneObj as Animator).GetComponent<Transform>();
                 }
 
-                var inf = new ValueObjectInfo();
-                inf.Target = sceneObj;
-                inf.TrackType = track.GetType().Name;
+                var valueObjectInfo = new ValueObjectInfo();
+                valueObjectInfo.Target = sceneObj;
+                valueObjectInfo.TrackType = track.GetType().Name;
 
                 IEnumerable<PropertyInfo> properties = sceneObj.GetType().GetProperties();
 
@@ -354,7 +354,7 @@ namespace Solid.Timeline
                             var valueInfo = new ValueInfo();
                             valueInfo.Property = p;
                             valueInfo.ValueObject = p.GetValue(sceneObj);
-                            inf.ValueInfos.Add(valueInfo);
+                            valueObjectInfo.ValueInfos.Add(valueInfo);
                         }
                     }
 
@@ -371,7 +371,7 @@ namespace Solid.Timeline
                         {
                             (targetObj as IConstraint).SetSources((List<ConstraintSource>)sourcesObj);
                         };
-                        inf.ValueInfos.Add(valueInfo);
+                        valueObjectInfo.ValueInfos.Add(valueInfo);
                     }
 
                     // Tween tracks write through a property block; clearing the block restores the
@@ -384,10 +384,10 @@ namespace Solid.Timeline
                         {
                             renderer.SetPropertyBlock(null);
                         };
-                        inf.ValueInfos.Add(valueInfo);
+                        valueObjectInfo.ValueInfos.Add(valueInfo);
                     }
 
-                    Values.Add(inf);
+                    Values.Add(valueObjectInfo);
                 }
             }
         }

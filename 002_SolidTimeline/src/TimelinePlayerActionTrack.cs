@@ -19,17 +19,17 @@ namespace Solid.Timeline
         {
             foreach (TimelineClip clip in GetClips())
             {
-                TimelinePlayerActionAsset timeControlClip = clip.asset as TimelinePlayerActionAsset;
-                if (timeControlClip != null)
+                TimelinePlayerActionAsset asset = clip.asset as TimelinePlayerActionAsset;
+                if (asset != null)
                 {
                     // Pass through duration to clip at runtime
-                    timeControlClip.Start = clip.start;
-                    timeControlClip.End = clip.end;
-                    timeControlClip.EaseOutDuration = clip.easeOutDuration;
-                    timeControlClip.EaseInDuration = clip.easeInDuration;
-                    timeControlClip.Duration = clip.duration;
+                    asset.Start = clip.start;
+                    asset.End = clip.end;
+                    asset.EaseOutDuration = clip.easeOutDuration;
+                    asset.EaseInDuration = clip.easeInDuration;
+                    asset.Duration = clip.duration;
                     // The TimelineClip is passed on so behaviours can reach the clip itself.
-                    timeControlClip.Clip = clip;
+                    asset.Clip = clip;
 
                     var resolver = graph.GetResolver();
                 }

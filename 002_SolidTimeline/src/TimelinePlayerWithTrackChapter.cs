@@ -412,8 +412,8 @@ namespace Solid.Timeline
                 muteableTracks = new List<TrackAsset>();
                 foreach (var track in TimelineAsset.GetOutputTracks())
                 {
-                    var marker = track.GetMarkers().Where(m => m is SignalEmitter && (m as SignalEmitter).asset == muteableSignal).Count();
-                    if (marker > 0)
+                    var markerCount = track.GetMarkers().Where(m => m is SignalEmitter && (m as SignalEmitter).asset == muteableSignal).Count();
+                    if (markerCount > 0)
                     {
                         muteableTracks.Add(track);
                     }
@@ -814,11 +814,11 @@ namespace Solid.Timeline
                                             switch (CurrentChapter.Value.ChapterInfo.JumpType)
                                             {
                                                 case ChapterInfo.JumpTypes.JumpToChapterIndex:
-                                                    var chapters_0 = GetChaptersSortedByTimeline();
+                                                    var chaptersInTimelineOrder = GetChaptersSortedByTimeline();
                                                     // JumpWhenFinishedToChapterIndex indexes the list in
                                                     // timeline order. A value out of range throws
                                                     // instead of pausing.
-                                                    CurrentChapter.Value = chapters_0[CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterIndex];
+                                                    CurrentChapter.Value = chaptersInTimelineOrder[CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterIndex];
                                                     if (CurrentChapter.Value == null)
                                                     {
                                                         pausePlay = true;
@@ -847,8 +847,8 @@ namespace Solid.Timeline
                                                     break;
 
                                                 case ChapterInfo.JumpTypes.JumpToChapterName:
-                                                    var chapters_2 = GetChaptersSortedByTimeline();
-                                                    CurrentChapter.Value = chapters_2.Where(c => c.ChapterInfo.NameKey == CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterName).FirstOrDefault();
+                                                    var chaptersToSearch = GetChaptersSortedByTimeline();
+                                                    CurrentChapter.Value = chaptersToSearch.Where(c => c.ChapterInfo.NameKey == CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterName).FirstOrDefault();
                                                     if (CurrentChapter.Value == null)
                                                     {
                                                         pausePlay = true;
@@ -869,8 +869,8 @@ namespace Solid.Timeline
                                 switch (CurrentChapter.Value.ChapterInfo.JumpType)
                                 {
                                     case ChapterInfo.JumpTypes.JumpToChapterIndex:
-                                        var chapters_0 = GetChaptersSortedByTimeline();
-                                        CurrentChapter.Value = chapters_0[CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterIndex];
+                                        var chaptersInTimelineOrder = GetChaptersSortedByTimeline();
+                                        CurrentChapter.Value = chaptersInTimelineOrder[CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterIndex];
                                         if (CurrentChapter.Value == null)
                                         {
                                             pausePlay = true;
@@ -897,8 +897,8 @@ namespace Solid.Timeline
                                         break;
 
                                     case ChapterInfo.JumpTypes.JumpToChapterName:
-                                        var chapters_2 = GetChaptersSortedByTimeline();
-                                        CurrentChapter.Value = chapters_2.Where(c => c.ChapterInfo.NameKey == CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterName).FirstOrDefault();
+                                        var chaptersToSearch = GetChaptersSortedByTimeline();
+                                        CurrentChapter.Value = chaptersToSearch.Where(c => c.ChapterInfo.NameKey == CurrentChapter.Value.ChapterInfo.JumpWhenFinishedToChapterName).FirstOrDefault();
                                         if (CurrentChapter.Value == null)
                                         {
                                             pausePlay = true;

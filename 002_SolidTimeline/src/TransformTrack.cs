@@ -25,31 +25,31 @@ namespace Solid.Timeline
             {
                 // Clips whose asset is not a TransformAsset are skipped and get no timing or
                 // references.
-                var c = clip.asset as TransformAsset;
-                if(c != null)
+                var asset = clip.asset as TransformAsset;
+                if(asset != null)
                 {
                     // The asset has no other access to its clip's timing, so it is copied here on
                     // every graph rebuild; edits to a clip only take effect after the graph is
                     // recreated.
-                    c.Start = clip.start;
-                    c.End = clip.end;
-                    c.EaseOutDuration = clip.easeOutDuration;
-                    c.EaseInDuration = clip.easeInDuration;
-                    c.Duration = clip.duration;
-                    c.Clip = clip; // Workaround to access clip.mixInTime. At this point not available through timelineClipAsset
+                    asset.Start = clip.start;
+                    asset.End = clip.end;
+                    asset.EaseOutDuration = clip.easeOutDuration;
+                    asset.EaseInDuration = clip.easeInDuration;
+                    asset.Duration = clip.duration;
+                    asset.Clip = clip; // Workaround to access clip.mixInTime. At this point not available through timelineClipAsset
                     // The resolver is assumed to be a PlayableDirector; any other resolver leaves
                     // director null and the next line throws.
                     var director = graph.GetResolver() as PlayableDirector;
-                    c.Info.TargetTransform = director.GetGenericBinding(this) as Transform;
+                    asset.Info.TargetTransform = director.GetGenericBinding(this) as Transform;
                     // Exposed references can only be resolved against the director, so they are
                     // converted to plain Transforms once here rather than per frame.
-                    c.Info.StartPositionTransform = c.Info.ExposedStartPositionTransform.Resolve(director);
-                    c.Info.TargetPositionTransform = c.Info.ExposedTargetPositionTransform.Resolve(director);
-                    c.Info.StartRotationTransform = c.Info.ExposedStartRotationTransform.Resolve(director);
-                    c.Info.TargetRotationTransform = c.Info.ExposedTargetRotationTransform.Resolve(director);
-                    c.Info.StartScaleTransform = c.Info.ExposedStartScaleTransform.Resolve(director);
-                    c.Info.TargetScaleTransform = c.Info.ExposedTargetScaleTransform.Resolve(director);
-                    c.Info.RotateAroundTransform = c.Info.ExposedRotateAroundTransform.Resolve(director);
+                    asset.Info.StartPositionTransform = asset.Info.ExposedStartPositionTransform.Resolve(director);
+                    asset.Info.TargetPositionTransform = asset.Info.ExposedTargetPositionTransform.Resolve(director);
+                    asset.Info.StartRotationTransform = asset.Info.ExposedStartRotationTransform.Resolve(director);
+                    asset.Info.TargetRotationTransform = asset.Info.ExposedTargetRotationTransform.Resolve(director);
+                    asset.Info.StartScaleTransform = asset.Info.ExposedStartScaleTransform.Resolve(director);
+                    asset.Info.TargetScaleTransform = asset.Info.ExposedTargetScaleTransform.Resolve(director);
+                    asset.Info.RotateAroundTransform = asset.Info.ExposedRotateAroundTransform.Resolve(director);
                 }
             }
             var result = ScriptPlayable<TransformMixerBehaviour>.Create(graph, inputCount);

@@ -30,8 +30,8 @@ namespace Solid.Timeline
         {
             // Creating from the template clones it, so per-playable values are set on the returned
             // behaviour.
-            var PlayableAsset = ScriptPlayable<VFXAnimationBehaviour>.Create(graph, template);
-            var playableBehaviour = PlayableAsset.GetBehaviour();
+            var playable = ScriptPlayable<VFXAnimationBehaviour>.Create(graph, template);
+            var playableBehaviour = playable.GetBehaviour();
 
             // The list is shared by reference, so edits to Infos show up in running playables.
             playableBehaviour.Infos = Infos;
@@ -41,7 +41,7 @@ namespace Solid.Timeline
             playableBehaviour.EaseInDuration = EaseInDuration;
             playableBehaviour.Duration = Duration;
 
-            return PlayableAsset;
+            return playable;
         }
     }
 }

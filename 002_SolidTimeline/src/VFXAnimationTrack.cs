@@ -21,16 +21,16 @@ namespace Solid.Timeline
             var clips = GetClips();
             foreach (var clip in clips)
             {
-                var c = clip.asset as VFXAnimationAsset;
-                if(c != null)
+                var asset = clip.asset as VFXAnimationAsset;
+                if(asset != null)
                 {
                     // Timing is copied each time the mixer is built, because the asset cannot read
                     // its own clip.
-                    c.Start = clip.start;
-                    c.End = clip.end;
-                    c.EaseOutDuration = clip.easeOutDuration;
-                    c.EaseInDuration = clip.easeInDuration;
-                    c.Duration = clip.duration;
+                    asset.Start = clip.start;
+                    asset.End = clip.end;
+                    asset.EaseOutDuration = clip.easeOutDuration;
+                    asset.EaseInDuration = clip.easeInDuration;
+                    asset.Duration = clip.duration;
                 }
             }
             // The mixer expects every input to be a VFXAnimationBehaviour playable.

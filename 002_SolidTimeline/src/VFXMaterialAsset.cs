@@ -32,8 +32,8 @@ namespace Solid.Timeline
         public override Playable CreatePlayable(PlayableGraph graph, GameObject owner)
         {
             // Per-playable values go onto the returned clone, not the template.
-            var PlayableAsset = ScriptPlayable<VFXMaterialBehaviour>.Create(graph, template);
-            var playableBehaviour = PlayableAsset.GetBehaviour();
+            var playable = ScriptPlayable<VFXMaterialBehaviour>.Create(graph, template);
+            var playableBehaviour = playable.GetBehaviour();
 
             playableBehaviour.Infos = Infos;
             playableBehaviour.Start = Start;
@@ -42,7 +42,7 @@ namespace Solid.Timeline
             playableBehaviour.EaseInDuration = EaseInDuration;
             playableBehaviour.Duration = Duration;
 
-            return PlayableAsset;
+            return playable;
         }
 
         /// <summary>

@@ -121,12 +121,12 @@ namespace Solid.Timeline {
         float inputWeight = playable.GetInputWeight(i);
 
         if (input.Infos != null) {
-          double Duration = input.Duration;
+          double duration = input.Duration;
           // Clip-local time is clamped at the clip end, so after the clip it holds its final
           // animated value. It is not clamped below zero.
-          double BlendTimeInClip = blendTime - input.Start;
-          if (BlendTimeInClip > (input.End - input.Start)) {
-            BlendTimeInClip = input.End - input.Start;
+          double blendTimeInClip = blendTime - input.Start;
+          if (blendTimeInClip > (input.End - input.Start)) {
+            blendTimeInClip = input.End - input.Start;
           }
 
           nextInput = null;
@@ -160,7 +160,7 @@ namespace Solid.Timeline {
 
                     float end = 0;
                     if (info.Animate) {
-                      end = Mathf.Lerp(info.FloatStart, info.FloatEnd, CalcWeight(Duration, BlendTimeInClip, info.AnimationCurve));
+                      end = Mathf.Lerp(info.FloatStart, info.FloatEnd, CalcWeight(duration, blendTimeInClip, info.AnimationCurve));
                     } else {
                       end = info.ValueFloat;
                     }
@@ -197,7 +197,7 @@ namespace Solid.Timeline {
 
                     Vector4 end = Vector4.zero;
                     if (info.Animate) {
-                      end = Vector4.Lerp(info.Vector4Start, info.Vector4End, CalcWeight(Duration, BlendTimeInClip, info.AnimationCurve));
+                      end = Vector4.Lerp(info.Vector4Start, info.Vector4End, CalcWeight(duration, blendTimeInClip, info.AnimationCurve));
                     } else {
                       end = info.ValueVector4;
                     }
@@ -229,7 +229,7 @@ namespace Solid.Timeline {
 
                     Vector3 end = Vector3.zero;
                     if (info.Animate) {
-                      end = Vector3.Lerp(info.Vector3Start, info.Vector3End, CalcWeight(Duration, BlendTimeInClip, info.AnimationCurve));
+                      end = Vector3.Lerp(info.Vector3Start, info.Vector3End, CalcWeight(duration, blendTimeInClip, info.AnimationCurve));
                     } else {
                       end = info.ValueVector3;
                     }
@@ -261,7 +261,7 @@ namespace Solid.Timeline {
 
                     Vector2 end = Vector2.zero;
                     if (info.Animate) {
-                      end = Vector2.Lerp(info.Vector2Start, info.Vector2End, CalcWeight(Duration, BlendTimeInClip, info.AnimationCurve));
+                      end = Vector2.Lerp(info.Vector2Start, info.Vector2End, CalcWeight(duration, blendTimeInClip, info.AnimationCurve));
                     } else {
                       end = info.ValueVector2;
                     }
@@ -295,7 +295,7 @@ namespace Solid.Timeline {
 
                     Color end = Color.black;
                     if (info.Animate) {
-                      end = Color.Lerp(info.ColorStart, info.ColorEnd, CalcWeight(Duration, BlendTimeInClip, info.AnimationCurve));
+                      end = Color.Lerp(info.ColorStart, info.ColorEnd, CalcWeight(duration, blendTimeInClip, info.AnimationCurve));
                     } else {
                       end = info.ValueColor;
                     }

@@ -26,13 +26,13 @@ namespace Solid.Timeline {
       // Timing is copied from each TimelineClip into its asset before the playables are built,
       // because CreatePlayable only receives the asset.
       foreach (TimelineClip clip in GetClips()) {
-        VFXMaterialAsset ca = clip.asset as VFXMaterialAsset;
-        if (ca != null) {
-          ca.Start = clip.start;
-          ca.End = clip.end;
-          ca.EaseOutDuration = clip.easeOutDuration;
-          ca.EaseInDuration = clip.easeInDuration;
-          ca.Duration = clip.duration;
+        VFXMaterialAsset asset = clip.asset as VFXMaterialAsset;
+        if (asset != null) {
+          asset.Start = clip.start;
+          asset.End = clip.end;
+          asset.EaseOutDuration = clip.easeOutDuration;
+          asset.EaseInDuration = clip.easeInDuration;
+          asset.Duration = clip.duration;
         }
       }
 
@@ -54,9 +54,9 @@ namespace Solid.Timeline {
       // The editor lists of types and property names are rebuilt from the bound VisualEffect. Any
       // name that is not blank is marked valid.
       for (var i = 0; i < clips.Length; i++) {
-        VFXMaterialAsset clip = clips[i].asset as VFXMaterialAsset;
-        if (clip != null && clip.Infos != null) {
-          foreach (MaterialClipValueInfo info in clip.Infos) {
+        VFXMaterialAsset asset = clips[i].asset as VFXMaterialAsset;
+        if (asset != null && asset.Infos != null) {
+          foreach (MaterialClipValueInfo info in asset.Infos) {
             info.PossibleClipTypes = possibleClipTypes.ToList();
             info.UnsetPossiblePropertyNames();
             info.SetPossiblePropertyNames(visualEffect, info.Type);
