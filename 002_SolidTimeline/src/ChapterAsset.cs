@@ -22,10 +22,8 @@ namespace Solid.Timeline
 
 		public Color ClipColor;
 
-		#region Animation Player Behaviour
 		private int index;
 		public int Index { get => index; set => index = value; }
-		#endregion Animation Player Behaviour	
 
 		private ChapterBehaviour template = new ChapterBehaviour ();
 

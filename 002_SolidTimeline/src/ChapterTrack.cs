@@ -29,8 +29,6 @@ namespace Solid.Timeline
 				if (asset != null)
 				{
 					asset.Clip = clip;
-					
-					graph.GetResolver();
 				}
 			}
 			return ScriptPlayable<ChapterMixerBehaviour>.Create (graph, inputCount);

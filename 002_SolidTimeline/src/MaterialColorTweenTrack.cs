@@ -28,7 +28,7 @@ namespace Solid.Timeline
 					asset.Duration = clip.duration;
 				}
 			}
-			return ScriptPlayable<MaterialColorTweenMixerBehaviour>.Create (graph, inputCount); ;
+			return ScriptPlayable<MaterialColorTweenMixerBehaviour>.Create (graph, inputCount);
 		}
 
 		public override void GatherProperties(PlayableDirector director, IPropertyCollector driver)

@@ -107,7 +107,7 @@ public class MouseDragInteraction : Interaction
 			// Projection onto the axis divided by length; e.g. 0.5 units moved on a 2 unit path
 			// adds 0.25.
 			float delta = Vector3.Dot( dragCurrentPoint - dragLastPoint, direction ) / length;
-			this.linearMapping += delta * 1;
+			this.linearMapping += delta;
 
 			dragLastPoint = dragCurrentPoint;
 

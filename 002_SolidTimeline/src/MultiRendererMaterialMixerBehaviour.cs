@@ -217,7 +217,6 @@ namespace Solid.Timeline
             // Time is read from the root playable, so clip Start and End are compared against
             // graph time rather than this playable's local time.
             double graphTime = playable.GetGraph().GetRootPlayable(0).GetTime();
-            double deltaTime = graphTime - lastTime;
             lastTime = graphTime;
             // End values are rebuilt from scratch every frame. Nothing blended in the previous
             // frame carries over.

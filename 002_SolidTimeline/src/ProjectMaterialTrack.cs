@@ -28,7 +28,7 @@ namespace Solid.Timeline
         /// Clip timing is copied onto each asset before the mixer is built, because behaviours read
         /// timing from the asset.
         /// </summary>
-        public override Playable CreateTrackMixer(PlayableGraph graph, UnityEngine.GameObject go, int inputCount)
+        public override Playable CreateTrackMixer(PlayableGraph graph, GameObject go, int inputCount)
         {
             var clips = GetClips();
 
@@ -59,8 +59,7 @@ namespace Solid.Timeline
         {
             // Editor-side refresh of clip types and property names for the bound material; exits
             // if no Material is bound.
-            var trackBinding = director.GetGenericBinding(this);
-            var trackMaterial = trackBinding as Material;
+            var trackMaterial = director.GetGenericBinding(this) as Material;
             if (trackMaterial == null)
                 return;
 
@@ -72,8 +71,7 @@ namespace Solid.Timeline
 
                 if (asset != null && asset.Infos != null)
                 {
-                    var infos = asset.Infos;
-                    foreach (var info in infos)
+                    foreach (var info in asset.Infos)
                     {
                         info.PossibleClipTypes = possibleClipTypes.ToList();
                         info.UnsetPossiblePropertyNames();

@@ -53,7 +53,7 @@ namespace Solid.Timeline
                     var clipDuration = input.Duration;
                     double localTime = time - input.Start;
 
-                    if ((double)localTime > input.End - input.Start)
+                    if (localTime > input.End - input.Start)
                     {
                         localTime = input.End - input.Start;
                     }

@@ -315,7 +315,7 @@ namespace Solid.Timeline
                                         {
                                             // Later clips blend over earlier results by their own
                                             // weight, so clip order on the track matters.
-                                            valuesFloat[item.PropertyName] = Mathf.Lerp(valuesFloat[item.PropertyName], resultValue, inputWeight); ;
+                                            valuesFloat[item.PropertyName] = Mathf.Lerp(valuesFloat[item.PropertyName], resultValue, inputWeight);
                                         }
                                     }
                                     break;
@@ -363,7 +363,7 @@ namespace Solid.Timeline
                                         }
                                         else
                                         {
-                                            valuesVector4[item.PropertyName] = Vector4.Lerp(valuesVector4[item.PropertyName], resultValue, inputWeight); ;
+                                            valuesVector4[item.PropertyName] = Vector4.Lerp(valuesVector4[item.PropertyName], resultValue, inputWeight);
                                         }
                                     }
                                     break;
@@ -411,7 +411,7 @@ namespace Solid.Timeline
                                         }
                                         else
                                         {
-                                            valuesColor[item.PropertyName] = Color.Lerp(valuesColor[item.PropertyName], resultValue, inputWeight); ;
+                                            valuesColor[item.PropertyName] = Color.Lerp(valuesColor[item.PropertyName], resultValue, inputWeight);
                                         }
                                     }
                                     break;

@@ -1,5 +1,4 @@
 using Sirenix.OdinInspector;
-using Solid.Timeline;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -73,7 +73,6 @@ namespace Solid.Timeline
             int inputCount = playable.GetInputCount();
 
             double time = playable.GetGraph().GetRootPlayable(0).GetTime();
-            double deltaTime = time - lastTime;
             lastTime = time;
 
             for (int i = 0; i < inputCount; i++)
@@ -82,15 +81,6 @@ namespace Solid.Timeline
                 ScriptPlayable<TimelinePlayerActionBehaviour> inputPlayable = (ScriptPlayable<TimelinePlayerActionBehaviour>)playable.GetInput(i);
                 TimelinePlayerActionBehaviour input = inputPlayable.GetBehaviour();
 
-                // Clamped to the clip length but not below zero, and then not used for triggering.
-                double localClipTime = time - input.Start;
-                if(localClipTime > input.End-input.Start)
-                {
-                    localClipTime = input.End-input.Start;
-                }
-
-                double inputDuration = input.Duration;
-                double currentClipTime = localClipTime/inputDuration;
                 // An action fires once when its clip reaches full weight. It fires again only
                 // after another clip has fired, so the same clip reaching weight 1 twice in a row
                 // does nothing.

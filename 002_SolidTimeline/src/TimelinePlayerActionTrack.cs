@@ -30,8 +30,6 @@ namespace Solid.Timeline
                     asset.Duration = clip.duration;
                     // The TimelineClip is passed on so behaviours can reach the clip itself.
                     asset.Clip = clip;
-
-                    var resolver = graph.GetResolver();
                 }
             }
 

@@ -15,7 +15,7 @@ namespace Solid.Timeline
     /// separate UI time, in which chapters can be merged, reordered or hidden from the progress
     /// bar.
     /// </summary>
-    public class TimelinePlayerWithTrackChapter : Sirenix.OdinInspector.SerializedMonoBehaviour, IPlayer
+    public class TimelinePlayerWithTrackChapter : SerializedMonoBehaviour, IPlayer
     {
 
         public delegate void ChapterEndReachedAction(TimelineChapter chapter);
@@ -69,7 +69,7 @@ namespace Solid.Timeline
         [SerializeField]
         String id;
 
-        public global::UnityEngine.Timeline.TimelineAsset TimelineAsset
+        public TimelineAsset TimelineAsset
         {
             get
             {

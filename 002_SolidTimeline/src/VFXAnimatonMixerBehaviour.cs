@@ -67,8 +67,7 @@ namespace Solid.Timeline
             var inputPlayableCount = playable.GetInputCount<Playable>();
             // Time is read from the graph root, so Start and End are compared in whole-timeline
             // seconds, not clip-local time.
-            var timelineTime = (double)playable.GetGraph().GetRootPlayable(0).GetTime<Playable>();
-            var deltaTime = timelineTime - lastTime;
+            var timelineTime = playable.GetGraph().GetRootPlayable(0).GetTime<Playable>();
             lastTime = timelineTime;
 
             var dictionary = new Dictionary<string, Color>();
