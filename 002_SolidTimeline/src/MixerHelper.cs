@@ -219,16 +219,16 @@ namespace Solid.Timeline
             {
                 stepsize = iterationValue / duration;
             }
-            float patPercentage = percentage / stepsize;
-            int patTimes = Mathf.FloorToInt(patPercentage);
+            float passProgress = percentage / stepsize;
+            int passIndex = Mathf.FloorToInt(passProgress);
             // On the last pass boundary p stays 1, so full progress ends on the curve's end rather
             // than wrapping to 0. ByTime has 1 / stepsize passes, not iterationValue.
-            if (patTimes != (iterationType == IterationType.ByNumber ? iterationValue : 1 / stepsize))
+            if (passIndex != (iterationType == IterationType.ByNumber ? iterationValue : 1 / stepsize))
             {
-                p = patPercentage - patTimes;
+                p = passProgress - passIndex;
                 if (iterationMode == IterationMode.PingPong)
                 {
-                    if (patTimes % 2 == 1)
+                    if (passIndex % 2 == 1)
                     {
                         p = 1 - p;
                     }

@@ -212,10 +212,10 @@ namespace Solid.Timeline
 
             // Uses the root playable's time, which is timeline time, so it can be compared with
             // the clips' absolute Start and End.
-            double timeline = playable.GetGraph().GetRootPlayable(0).GetTime();
+            double timelineTime = playable.GetGraph().GetRootPlayable(0).GetTime();
 
 
-            lastTime = timeline;
+            lastTime = timelineTime;
 
             // Cleared every frame, so only clips processed in this frame contribute values.
             endValueManagerFloat.Clear();
@@ -240,7 +240,7 @@ namespace Solid.Timeline
                 {
                     List<List<RendererMaterialClipValueInfo>> infos = helper.InfoMaterials[k];
                     double clipDuration = input.Duration;
-                    double clipTime = timeline - input.Start;
+                    double clipTime = timelineTime - input.Start;
 
                     // Clamped to the clip length, so an animated value holds its end value after
                     // the clip.
@@ -260,7 +260,7 @@ namespace Solid.Timeline
                         nextInput = null;
                     }
 
-                    MixerHelper.TimelineRelativeToClipState timelineRelativeToClipState = MixerHelper.GetTimelineRelativeToClipState(timeline, input, previousInput, nextInput);
+                    MixerHelper.TimelineRelativeToClipState timelineRelativeToClipState = MixerHelper.GetTimelineRelativeToClipState(timelineTime, input, previousInput, nextInput);
 
                     if (timelineRelativeToClipState != MixerHelper.TimelineRelativeToClipState.InOtherClip)
                     {

@@ -62,12 +62,12 @@ namespace Solid.Timeline
             SceneManager.sceneLoaded += OnSceneLoaded;
         }
 
-        private void OnSceneLoaded(Scene arg0, LoadSceneMode arg1)
+        private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
         {
             // After a scene load the held material no longer belongs to the new scene, so dropping
             // it stops OnPlayableDestroy from assigning it back. An additive load keeps the active
             // scene and its skybox. The new skybox's start values are read on the next frame.
-            if (cachedSkybox != null && arg1 == LoadSceneMode.Single)
+            if (cachedSkybox != null && mode == LoadSceneMode.Single)
             {
                 // Skybox already destroyed
                 cachedSkybox = null;
